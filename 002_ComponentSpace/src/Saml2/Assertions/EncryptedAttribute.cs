@@ -1,0 +1,55 @@
+namespace ComponentSpace.Saml2.Assertions
+{
+	using System.Xml;
+	using ComponentSpace.Saml2.Exceptions;
+	using ComponentSpace.Saml2.Utility;
+
+	/// <summary>
+	/// EncryptedAttribute class.
+	/// </summary>
+	public class EncryptedAttribute : EncryptedElementType
+	{
+		/// <summary>
+		/// Returns a value indicating if the XML element is an EncryptedAttribute element.
+		/// </summary>
+		/// <param name="xmlElement">The XML element.</param>
+		/// <returns></returns>
+		public static bool IsValid(XmlElement xmlElement)
+		{
+			return xmlElement.IsElement(SamlConst.ENCRYPTED_ATTRIBUTE_LOCAL_NAME, SamlConst.ASSERTION_NAMESPACE_URI);
+		}
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		public EncryptedAttribute()
+		{
+		}
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		/// <param name="xmlElement">The element from which to load.</param>
+		public EncryptedAttribute(XmlElement xmlElement) :
+			base(xmlElement)
+		{
+			if (!IsValid(xmlElement))
+				throw new SamlSerializationException("The XML is not an EncryptedAttribute.");
+		}
+
+		/// <summary>
+		/// Convert to XML.
+		/// </summary>
+		/// <param name="xmlDocument">The containing document.</param>
+		/// <returns>The XML element.</returns>
+		public XmlElement ToXml(XmlDocument xmlDocument)
+		{
+			var xmlElement = xmlDocument.CreateElement(
+				SamlConst.ASSERTION_PREFIX, SamlConst.ENCRYPTED_ATTRIBUTE_LOCAL_NAME, SamlConst.ASSERTION_NAMESPACE_URI);
+
+			ToXml(xmlElement);
+
+			return xmlElement;
+		}
+	}
+}

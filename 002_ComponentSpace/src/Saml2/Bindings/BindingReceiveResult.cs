@@ -1,0 +1,45 @@
+using ComponentSpace.Saml2.Bindings.Artifact;
+
+namespace ComponentSpace.Saml2.Bindings
+{
+    /// <summary>
+    /// A binding receive result.
+    /// </summary>
+    public class BindingReceiveResult
+    {
+        /// <summary>
+        /// The binding.
+        /// </summary>
+        public string? Binding { get; set; }
+
+        /// <summary>
+        /// The artifact for the artifact binding.
+        /// </summary>
+        public HttpArtifact? Artifact { get; set; }
+
+        /// <summary>
+        /// The received SAML message.
+        /// </summary>
+        public string? Message { get; set; }
+
+        /// <summary>
+        /// The RelayState for the SAML message.
+        /// </summary>
+        public string? RelayState { get; set; }
+
+        /// <summary>
+        /// The SAML message signature.
+        /// </summary>
+        public bool IsSigned { get; set; }
+
+        /// <summary>
+        /// The optional signature algorithm.
+        /// </summary>
+        public string? SignatureAlgorithm { get; set; }
+
+        /// <summary>
+        /// The optional signature.
+        /// </summary>
+        public string? Signature { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ComponentSpace.Saml2.Session.State
+{
+	internal enum PendingAction
+	{
+		SendSamlResponse,
+		ReceiveSamlResponse,
+		SendLogoutResponse,
+		ReceiveLogoutResponse
+	}
+}

@@ -1,0 +1,95 @@
+/*
+ * Wraps a symmetric key under RSA with PKCS#1 v1.5 padding for the XML Encryption rsa-1_5 URI,
+ * using EncryptedXml's static key helpers. The key object must be an RSA instance in both
+ * directions. The encrypted key element needs no extra children, so Update leaves it alone.
+ */
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using ComponentSpace.Saml2.Exceptions;
+using Microsoft.Extensions.Logging;
+
+namespace ComponentSpace.Saml2.XmlSecurity.Encryption
+{
+    /// <summary>
+    /// An RSA key encryption extension.
+    /// </summary>
+    public class RsaXmlKeyEncryptionExtension : IXmlKeyEncryptionExtension
+	{
+        /// <summary>
+        /// Is the encryption algorithm supported?
+        /// </summary>
+        /// <param name="encryptionAlgorithm">The encryption algorithm.</param>
+        /// <returns>True if it's supported.</returns>
+        public bool IsSupported(string encryptionAlgorithm)
+		{
+			// Only the rsa-1_5 URI is accepted; the OAEP URIs are matched by the other key
+			// encryption extensions.
+			if (encryptionAlgorithm == EncryptedXml.XmlEncRSA15Url)
+				return true;
+
+			return false;
+		}
+
+        /// <summary>
+        /// Encrypt the symmetric key.
+        /// </summary>
+        /// <param name="symmetricKey">The symmetric key to encrypt.</param>
+        /// <param name="keyEncryptingKey">The key encrypting key.</param>
+        /// <param name="keyEncryptionAlgorithm">The key encryption algorithm.</param>
+        /// <param name="digestMethod">The digest method.</param>
+        /// <param name="maskGenerationFunction">The maskk generation function.</param>
+        /// <returns>The encrypted symmetric key.</returns>
+        public byte[] EncryptSymmetricKey(
+            byte[] symmetricKey,
+            AsymmetricAlgorithm keyEncryptingKey,
+            string keyEncryptionAlgorithm,
+            string digestMethod,
+            string maskGenerationFunction)
+		{
+			// Any key that is not RSA is rejected before encryption starts.
+			if (keyEncryptingKey is not RSA)
+				throw new SamlEncryptionException("The key type " + keyEncryptingKey.GetType().FullName + " is not supported.");
+
+			// Passing false selects PKCS#1 v1.5 padding instead of OAEP; the output becomes the
+			// CipherValue of the EncryptedKey.
+			return EncryptedXml.EncryptKey(symmetricKey, (RSA)keyEncryptingKey, false);
+		}
+
+        /// <summary>
+        /// Decrypt the encrypted symmetric key.
+        /// </summary>
+        /// <param name="encryptedKey">The encrypted symmetric key.</param>
+        /// <param name="keyDecryptingKey">The key decrypting key.</param>
+        /// <param name="keyEncryptionAlgorithm">The key encryption algorithm.</param>
+        /// <returns>The decrypted symmetric key.</returns>
+        public byte[] DecryptSymmetricKey(
+            EncryptedKey encryptedKey,
+            AsymmetricAlgorithm keyDecryptingKey,
+            string keyEncryptionAlgorithm)
+        {
+            if (keyDecryptingKey is not RSA)
+				throw new SamlEncryptionException("The key type " + keyDecryptingKey.GetType().FullName + " is not supported.");
+
+			// Must use the same padding as encryption; a wrong private key or a damaged value
+			// makes this call throw.
+			return EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, (RSA)keyDecryptingKey, false);
+		}
+
+        /// <summary>
+        /// No support for updating the encrypted key element.
+        /// </summary>
+        /// <param name="encryptedDataElement">The encrypted XML element.</param>
+        /// <param name="keyEncryptionAlgorithm">The key encryption algorithm.</param>
+        /// <param name="digestMethod">The digest method.</param>
+        /// <param name="maskGenerationFunction">The mask generation function.</param>
+        public void Update(
+            XmlElement encryptedDataElement,
+            string keyEncryptionAlgorithm,
+            string digestMethod,
+            string maskGenerationFunction)
+        {
+            // Nothing to do here.
+        }
+    }
+}
