@@ -6,6 +6,7 @@
  * evidence.
  */
 using ComponentSpace.Saml2.Assertions;
+using Action = ComponentSpace.Saml2.Assertions.Action;
 using ComponentSpace.Saml2.Exceptions;
 using ComponentSpace.Saml2.Utility;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Microsoft.Extensions.Logging;
+using ComponentSpace.Saml2.XmlSecurity.Signature;
 
 namespace ComponentSpace.Saml2.XmlSecurity
 {

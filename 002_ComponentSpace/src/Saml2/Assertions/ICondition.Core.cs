@@ -1,0 +1,10 @@
+namespace ComponentSpace.Saml2.Assertions
+{
+	/// <summary>
+	/// Interface for the conditions of an assertion
+	/// (AudienceRestriction, OneTimeUse and ProxyRestriction).
+	/// </summary>
+	public interface ICondition
+	{
+	}
+}
