@@ -1,0 +1,10 @@
+namespace ComponentSpace.Saml2.Protocols
+{
+    /// <summary>
+    /// The namespace prefixes of SAML protocol messages.
+    /// </summary>
+    internal static class Prefix
+    {
+        public const string Protocol = "samlp";
+    }
+}
