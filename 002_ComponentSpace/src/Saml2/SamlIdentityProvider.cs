@@ -1093,7 +1093,7 @@ namespace ComponentSpace.Saml2
 				assertionConsumerServiceBinding = partnerServiceProviderConfiguration!.AssertionConsumerServiceBinding;
 			}
 
-			await SendMessageAsync(assertionConsumerServiceUrl, assertionConsumerServiceBinding, samlResponseElement, true, relayState);
+			await SendMessageAsync(assertionConsumerServiceUrl, assertionConsumerServiceBinding, samlResponseElement, true, relayState, null, null);
 
 			logger.LogDebug("The SAML response was successfully sent.");
 		}

@@ -295,7 +295,7 @@ public abstract class SamlProvider : ISamlProvider, IArtifactResolver
 			return;
 		}
 
-		await SsoSessionStore.SaveAsync<SamlState>(SamlState);
+		await SsoSessionStore.SaveAsync(SamlState);
 	}
 
 	internal async Task<ReceiveResult> ReceiveMessageAsync()

@@ -364,7 +364,7 @@ namespace ComponentSpace.Saml2
                 else
                 {
                     pendingResponseState = SamlState.ServiceProviderSessionState.GetPendingResponseState(
-                        PendingAction.SendLogoutResponse, partnerProviderName: null);
+                        PendingAction.SendLogoutResponse, inResponseTo: null);
                 }
 
                 if (pendingResponseState == null)

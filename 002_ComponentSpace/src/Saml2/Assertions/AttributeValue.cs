@@ -32,7 +32,7 @@ namespace ComponentSpace.Saml2.Assertions
     /// <summary>
     /// The type.
     /// </summary>
-    public string Type { get; set; } = XmlSchema.GetQualifiedSimpleType(XmlSchema.TypeString);
+    public string Type { get; set; } = XmlSchema.GetQualifiedSimpleType(XmlSchema.SimpleTypes.String);
 
     /// <summary>
     /// Any other XML attributes.

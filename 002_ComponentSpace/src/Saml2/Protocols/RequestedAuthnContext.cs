@@ -30,7 +30,7 @@ namespace ComponentSpace.Saml2.Protocols
                 throw new SamlSerializationException("The XML is not a RequestedAuthnContext.");
 
             Comparison = xmlElement.GetStringAttribute("Comparison");
-            XmlElement[] listItemElements = xmlElement.GetChildElements();
+            XmlElement[] listItemElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement listItemElement in listItemElements)
             {

@@ -30,7 +30,7 @@ namespace ComponentSpace.Saml2.Protocols
             if (!IsValid(xmlElement))
                 throw new SamlSerializationException("The XML is not a SAML Response.");
 
-            XmlElement[] contentTypeXmlElements = xmlElement.GetChildElements();
+            XmlElement[] contentTypeXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement contentTypeXmlElement in contentTypeXmlElements)
             {

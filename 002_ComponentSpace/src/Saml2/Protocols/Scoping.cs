@@ -32,7 +32,7 @@ namespace ComponentSpace.Saml2.Protocols
 
             ProxyCount = xmlElement.GetIntegerAttribute("ProxyCount");
 
-            XmlElement[] childXmlElements = xmlElement.GetChildElements();
+            XmlElement[] childXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement childXmlElement in childXmlElements)
             {

@@ -48,7 +48,7 @@ namespace ComponentSpace.Saml2.Protocols
             if (!IsValid(xmlElement))
                 throw new SamlSerializationException("The XML is not a Status.");
 
-            XmlElement[] childXmlElements = xmlElement.GetChildElements();
+            XmlElement[] childXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement childXmlElement in childXmlElements)
             {

@@ -34,7 +34,7 @@ namespace ComponentSpace.Saml2.Protocols
 
             Code = xmlElement.GetStringAttribute("Value");
 
-            XmlElement[] childXmlElements = xmlElement.GetChildElements();
+            XmlElement[] childXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement childXmlElement in childXmlElements)
             {

@@ -41,7 +41,7 @@ namespace ComponentSpace.Saml2.Protocols
             Destination = xmlElement.GetStringAttribute("Destination");
             Consent = xmlElement.GetStringAttribute("Consent");
 
-            XmlElement[] childXmlElements = xmlElement.GetChildElements();
+            XmlElement[] childXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement childXmlElement in childXmlElements)
             {

@@ -24,7 +24,7 @@ namespace ComponentSpace.Saml2.Protocols
         public SubjectQueryAbstractType(XmlElement xmlElement)
             : base(xmlElement)
         {
-            XmlElement[] childXmlElements = xmlElement.GetChildElements();
+            XmlElement[] childXmlElements = xmlElement.GetChildElements().ToArray();
 
             foreach (XmlElement childXmlElement in childXmlElements)
             {

@@ -36,7 +36,7 @@ namespace ComponentSpace.Saml2.Utility
 		/// </summary>
 		/// <param name="text">The XML text.</param>
 		/// <returns>The document.</returns>
-		public static XmlDocument CreateDocument(string text)
+		public static XmlDocument CreateDocument(this string text)
 		{
 			var xmlReaderSettings = new XmlReaderSettings()
 			{

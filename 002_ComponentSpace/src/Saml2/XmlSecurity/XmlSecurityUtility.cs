@@ -20,7 +20,7 @@ namespace ComponentSpace.Saml2.XmlSecurity
     /// </summary>
     /// <param name="xmlElement">The XML element to check.</param>
     /// <returns>True or false.</returns>
-    public static bool IsSigned(XmlElement xmlElement)
+    public static bool IsSigned(this XmlElement xmlElement)
     {
       return GetSignatureElement(xmlElement) != null;
     }

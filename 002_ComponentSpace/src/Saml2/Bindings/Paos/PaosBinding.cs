@@ -16,7 +16,7 @@ namespace ComponentSpace.Saml2.Bindings.Paos
 	/// <remarks>
 	/// The implementation conforms to the SAML 2.0 PAOS Binding specifications.
 	/// </remarks>
-	public class PaosBinding
+	public class PaosBinding : IPaosBinding
 	{
 		private const string AcceptHeader = "Accept";
 		private const string AcceptHeaderValue = "application/vnd.paos+xml";
@@ -118,7 +118,7 @@ namespace ComponentSpace.Saml2.Bindings.Paos
 
 				var requestMessage = new HttpRequestMessage
 				{
-					RequestUri = new Uri(url),
+					RequestUri = new System.Uri(url),
 					Method = HttpMethod.Get
 				};
 
@@ -173,7 +173,7 @@ namespace ComponentSpace.Saml2.Bindings.Paos
 
 				var requestMessage = new HttpRequestMessage
 				{
-					RequestUri = new Uri(url),
+					RequestUri = new System.Uri(url),
 					Method = HttpMethod.Post,
 					Content = new StringContent(SOAPMessage, Encoding.UTF8, "text/xml")
 				};

@@ -82,7 +82,7 @@ namespace ComponentSpace.Saml2.Bindings.Soap
                 // Create the HTTP request.
                 HttpRequestMessage httpRequest = new HttpRequestMessage
                 {
-                    RequestUri = new Uri(url),
+                    RequestUri = new System.Uri(url),
                     Method = HttpMethod.Post,
                     Content = new StringContent(messageToSend, Encoding.UTF8, SoapUtility.ContentType)
                 };

@@ -31,7 +31,7 @@ namespace ComponentSpace.Saml2.Bindings.Soap
         /// </summary>
         /// <param name="xmlElement">The XML.</param>
         /// <returns>The SOAP envelope.</returns>
-        public static XmlElement ToSoap(XmlElement xmlElement)
+        public static XmlElement ToSoap(this XmlElement xmlElement)
         {
             XmlDocument document = XmlExtensions.CreateDocument();
 
@@ -50,7 +50,7 @@ namespace ComponentSpace.Saml2.Bindings.Soap
         /// </summary>
         /// <param name="xmlElement">The SOAP envelope.</param>
         /// <returns>The XML.</returns>
-        public static XmlElement FromSoap(XmlElement xmlElement)
+        public static XmlElement FromSoap(this XmlElement xmlElement)
         {
             if (!IsValid(xmlElement))
                 throw new SamlBindingException("The XML is not a SOAP message.");
