@@ -32,7 +32,7 @@ namespace ComponentSpace.SAML.Assertions
         }
 
         private const string samlAssertionXPath =
-            "//*[" +
+            ".//*[" +
             "local-name(.) = 'Assertion' and " +         // Element name of SAML assertion
             "namespace-uri(.) = '" + SAML.NamespaceURI + "']";  // Namespace of the SAML assertion
 
@@ -40,7 +40,7 @@ namespace ComponentSpace.SAML.Assertions
         /// Find all assertions in the XML element.
         /// </summary>
         /// <param name="xmlElement">The XMLelement.</param>
-        /// <returns>A list of assertions contained in the XML document.</returns>
+        /// <returns>A list of assertions contained in the XML element.</returns>
         public static IList<XmlElement> Find(XmlElement xmlElement)
         {
             IList<XmlElement> assertions = new List<XmlElement>();

@@ -35,7 +35,7 @@ namespace ComponentSpace.SAML.Protocol
 		public static bool IsValid(XmlElement xmlElement)
 		{
 			return xmlElement.LocalName.Equals("AuthorizationDecisionQuery") &&
-				   xmlElement.NamespaceURI.Equals(SAML.Saml1NamespaceURI);
+				   xmlElement.NamespaceURI.Equals(SAML.Saml1ProtocolNamespaceURI);
 		}
 
 		/// <summary>
@@ -111,10 +111,12 @@ namespace ComponentSpace.SAML.Protocol
 		/// <returns>A XML element representing the object.</returns>
 		public override XmlElement ToXml(XmlDocument xmlDocument)
 		{
-			XmlElement xmlElement = xmlDocument.CreateElement(SAML.Saml1Prefix, "AuthorizationDecisionQuery", SAML.Saml1NamespaceURI);
-			// Whatever element the base class builds is appended as the first child, so the
-			// subject part comes before the actions and the evidence.
-			xmlElement.AppendChild(base.ToXml(xmlDocument));
+			XmlElement xmlElement = xmlDocument.CreateElement(SAML.Saml1ProtocolPrefix, "AuthorizationDecisionQuery", SAML.Saml1ProtocolNamespaceURI);
+			// The subject element, when the base class builds one, is appended as the first child,
+			// so the subject part comes before the actions and the evidence.
+			XmlElement subjectElement = base.ToXml(xmlDocument);
+			if (subjectElement != null)
+				xmlElement.AppendChild(subjectElement);
 			// Resource is written on every call, unlike evidence, which is added only when it is
 			// not null.
 			xmlElement.SetAttribute("Resource", resource);

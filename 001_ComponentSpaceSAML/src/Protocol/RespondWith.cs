@@ -1,7 +1,7 @@
 /*
- * Wraps a single RespondWith value: the text of an element in SAML.Saml1NamespaceURI named by
+ * Wraps a single RespondWith value: the text of an element in SAML.Saml1ProtocolNamespaceURI named by
  * SAML.Saml1ProtocolRespondWithLocalName. Reading takes the element's whole inner text, trimmed,
- * and ToXml writes it back as one text node under the SAML prefix. RequestAbstract collects these
+ * and ToXml writes it back as one text node under the protocol prefix. RequestAbstract collects these
  * objects from request children and writes them before any signature.
  */
 using System;
@@ -25,7 +25,7 @@ namespace ComponentSpace.SAML.Protocol
 		{
 			// Matches on local name and namespace only, so the prefix is not checked.
 			return xmlElement.LocalName.Equals(SAML.Saml1ProtocolRespondWithLocalName) &&
-				   xmlElement.NamespaceURI.Equals(SAML.Saml1NamespaceURI);
+				   xmlElement.NamespaceURI.Equals(SAML.Saml1ProtocolNamespaceURI);
 		}
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace ComponentSpace.SAML.Protocol
 		/// <returns>A XML element representing the object.</returns>
 		public XmlElement ToXml(XmlDocument xmlDocument)
 		{
-			XmlElement xmlElement = xmlDocument.CreateElement(SAML.Saml1Prefix, SAML.Saml1ProtocolRespondWithLocalName, SAML.Saml1NamespaceURI);
+			XmlElement xmlElement = xmlDocument.CreateElement(SAML.Saml1ProtocolPrefix, SAML.Saml1ProtocolRespondWithLocalName, SAML.Saml1ProtocolNamespaceURI);
 			// The value is written exactly as stored; it is not trimmed again.
 			xmlElement.AppendChild(xmlDocument.CreateTextNode(respondWithValue));
 
