@@ -140,7 +140,7 @@ namespace ComponentSpace.Saml2.Utility
 			return valid;
 		}
 
-		private void ValidationEventHandler(object sender, ValidationEventArgs e)
+		private void ValidationEventHandler(object? sender, ValidationEventArgs e)
 		{
 			switch (e.Severity)
 			{
