@@ -149,37 +149,34 @@ namespace ComponentSpace.SAML
         /// <returns>true if the XML digital signature is valid.</returns>
         public static bool Verify(XmlElement xmlElement, KeyInfo keyInfo, SignedXml signedXml)
         {
-            LoadSignature(xmlElement, signedXml);
-
-            foreach (KeyInfoClause keyInfoClause in keyInfo)
+            return CheckSignature(xmlElement, signedXml, delegate()
             {
-                if (keyInfoClause is RSAKeyValue)
+                foreach (KeyInfoClause keyInfoClause in keyInfo)
                 {
-                    if (signedXml.CheckSignature(((RSAKeyValue)keyInfoClause).Key))
+                    if (keyInfoClause is RSAKeyValue && signedXml.CheckSignature(((RSAKeyValue)keyInfoClause).Key))
                     {
                         return true;
                     }
-                }
-                else if (keyInfoClause is DSAKeyValue)
-                {
-                    if (signedXml.CheckSignature(((DSAKeyValue)keyInfoClause).Key))
+
+                    if (keyInfoClause is DSAKeyValue && signedXml.CheckSignature(((DSAKeyValue)keyInfoClause).Key))
                     {
                         return true;
                     }
-                }
-                else if (keyInfoClause is KeyInfoX509Data)
-                {
-                    foreach (X509Certificate x509Certificate in ((KeyInfoX509Data)keyInfoClause).Certificates)
+
+                    if (keyInfoClause is KeyInfoX509Data)
                     {
-                        if (signedXml.CheckSignature(new X509Certificate2(x509Certificate), true))
+                        foreach (X509Certificate x509Certificate in ((KeyInfoX509Data)keyInfoClause).Certificates)
                         {
-                            return true;
+                            if (signedXml.CheckSignature(new X509Certificate2(x509Certificate), true))
+                            {
+                                return true;
+                            }
                         }
                     }
                 }
-            }
 
-            return false;
+                return false;
+            });
         }
 
         /// <summary>
@@ -203,9 +200,7 @@ namespace ComponentSpace.SAML
         /// <returns>true if the XML digital signature is valid.</returns>
         public static bool Verify(XmlElement xmlElement, AsymmetricAlgorithm signingKey, SignedXml signedXml)
         {
-            LoadSignature(xmlElement, signedXml);
-
-            return signedXml.CheckSignature(signingKey);
+            return CheckSignature(xmlElement, signedXml, delegate() { return signedXml.CheckSignature(signingKey); });
         }
 
         /// <summary>
@@ -220,9 +215,7 @@ namespace ComponentSpace.SAML
         /// <returns>true if the XML digital signature is valid.</returns>
         public static bool Verify(XmlElement xmlElement, X509Certificate2 x509Certificate, SignedXml signedXml)
         {
-            LoadSignature(xmlElement, signedXml);
-
-            return signedXml.CheckSignature(x509Certificate, true);
+            return CheckSignature(xmlElement, signedXml, delegate() { return signedXml.CheckSignature(x509Certificate, true); });
         }
 
         /// <summary>
@@ -371,7 +364,7 @@ namespace ComponentSpace.SAML
             return keyInfo;
         }
 
-        private static void LoadSignature(XmlElement xmlElement, SignedXml signedXml)
+        private static bool CheckSignature(XmlElement xmlElement, SignedXml signedXml, System.Func<bool> check)
         {
             XmlElement xmlSignature = GetSignatureElement(xmlElement);
 
@@ -380,7 +373,17 @@ namespace ComponentSpace.SAML
                 throw new SAMLSignatureException("The XML is not signed.");
             }
 
-            signedXml.LoadXml(xmlSignature);
+            try
+            {
+                signedXml.LoadXml(xmlSignature);
+
+                return check();
+            }
+            catch (CryptographicException exception)
+            {
+                // For example, the reference does not resolve to the signed root element.
+                throw new SAMLSignatureException("Failed to verify the XML signature: " + exception.Message);
+            }
         }
     }
 }
