@@ -127,16 +127,16 @@ namespace ComponentSpace.Saml2.Authentication
 
 			if (await serviceProviderStatus.CanSloAsync())
 			{
-				await ssoSessionStore.SaveAsync(samlAuthenticationState);
-
-				var (partnerName, sloUrl, relayState) = (GetPartnerName(samlAuthenticationState), (string?)null, GetRelayState(samlAuthenticationState));
+				var (returnUrl, partnerName, relayState) = (samlAuthenticationState.GetProperty(AuthenticationPropertyKeys.Redirect), GetPartnerName(samlAuthenticationState), GetRelayState(samlAuthenticationState));
 
 				if (Options.Events is SamlAuthenticationEvents samlAuthenticationEvents && samlAuthenticationEvents.OnInitiateSlo != null)
 				{
-					(partnerName, sloUrl, relayState) = samlAuthenticationEvents.OnInitiateSlo(Context, partnerName, sloUrl, relayState);
+					(returnUrl, partnerName, relayState) = samlAuthenticationEvents.OnInitiateSlo(Context, returnUrl, partnerName, relayState);
+					samlAuthenticationState.Properties[AuthenticationPropertyKeys.Redirect] = returnUrl;
 				}
 
-				await samlServiceProvider.InitiateSloAsync(partnerName, sloUrl, relayState);
+				await ssoSessionStore.SaveAsync(samlAuthenticationState);
+				await samlServiceProvider.InitiateSloAsync(partnerName, relayState: relayState);
 			}
 			else
 			{
@@ -191,16 +191,16 @@ namespace ComponentSpace.Saml2.Authentication
 			Logger.LogDebug($"The redirect URL is {samlAuthenticationState.Properties[AuthenticationPropertyKeys.Redirect]}.");
 
 			await SetConfigurationNameAsync(samlAuthenticationState);
-			await ssoSessionStore.SaveAsync(samlAuthenticationState);
-
-			var (partnerName, relayState, ssoOptions) = (GetPartnerName(samlAuthenticationState), GetRelayState(samlAuthenticationState), (ISsoOptions?)null);
+			var (returnUrl, relayState, ssoOptions) = (samlAuthenticationState.Properties[AuthenticationPropertyKeys.Redirect], GetRelayState(samlAuthenticationState), (ISsoOptions?)null);
 
 			if (Options.Events is SamlAuthenticationEvents samlAuthenticationEvents && samlAuthenticationEvents.OnInitiateSso != null)
 			{
-				(partnerName, relayState, ssoOptions) = samlAuthenticationEvents.OnInitiateSso(Context, partnerName, relayState, ssoOptions);
+				(returnUrl, relayState, ssoOptions) = samlAuthenticationEvents.OnInitiateSso(Context, returnUrl, relayState, ssoOptions);
+				samlAuthenticationState.Properties[AuthenticationPropertyKeys.Redirect] = returnUrl;
 			}
 
-			await samlServiceProvider.InitiateSsoAsync(partnerName, relayState, ssoOptions);
+			await ssoSessionStore.SaveAsync(samlAuthenticationState);
+			await samlServiceProvider.InitiateSsoAsync(GetPartnerName(samlAuthenticationState), relayState, ssoOptions);
 		}
 
 		private async Task<bool> HandleSsoAsync()
@@ -284,7 +284,7 @@ namespace ComponentSpace.Saml2.Authentication
 					relayState = samlAuthenticationEvents.OnSendSlo(Context, relayState);
 				}
 
-				await samlServiceProvider.SendSloAsync(relayState, null);
+				await samlServiceProvider.SendSloAsync(correlationID: null);
 			}
 
 			return true;

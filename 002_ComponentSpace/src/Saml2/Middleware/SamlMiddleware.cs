@@ -156,7 +156,7 @@ namespace ComponentSpace.Saml2.Middleware
                         options.Events.OnInitiateSso(context, partnerName, nameID, samlAttributes, returnUrl, sloBinding, nameIDFormat);
                 }
 
-                await samlIdentityProvider.InitiateSsoAsync(partnerName, nameID, samlAttributes, returnUrl, sloBinding, nameIDFormat);
+                await samlIdentityProvider.InitiateSsoAsync(partnerName, nameID, samlAttributes, returnUrl, nameIDFormat: nameIDFormat);
             }
             else
             {
@@ -216,7 +216,7 @@ namespace ComponentSpace.Saml2.Middleware
                         options.Events.OnInitiateSlo(context, partnerName, relayState);
                 }
 
-                await samlIdentityProvider.InitiateSloAsync(partnerName, relayState);
+                await samlIdentityProvider.InitiateSloAsync(relayState: relayState);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace ComponentSpace.Saml2.Middleware
                 if (status != null)
                     await samlIdentityProvider.SendSsoAsync(status, ssoResult.CorrelationID);
                 else
-                    await samlIdentityProvider.SendSsoAsync(nameID, samlAttributes, sloBinding, nameIDFormat, ssoResult.CorrelationID);
+                    await samlIdentityProvider.SendSsoAsync(nameID, samlAttributes, nameIDFormat: nameIDFormat, correlationID: ssoResult.CorrelationID);
             }
             else
             {
@@ -335,7 +335,7 @@ namespace ComponentSpace.Saml2.Middleware
                 if (status != null)
                     await samlIdentityProvider.SendSsoAsync(status, correlationID);
                 else
-                    await samlIdentityProvider.SendSsoAsync(nameID, samlAttributes, sloBinding, nameIDFormat, correlationID);
+                    await samlIdentityProvider.SendSsoAsync(nameID, samlAttributes, nameIDFormat: nameIDFormat, correlationID: correlationID);
             }
             else
             {
@@ -352,7 +352,7 @@ namespace ComponentSpace.Saml2.Middleware
                         options.Events.OnInitiateSso(context, partnerName, nameID, samlAttributes, returnUrl, sloBinding, nameIDFormat);
                 }
 
-                await samlIdentityProvider.InitiateSsoAsync(partnerName, nameID, samlAttributes, returnUrl, sloBinding, nameIDFormat);
+                await samlIdentityProvider.InitiateSsoAsync(partnerName, nameID, samlAttributes, returnUrl, nameIDFormat: nameIDFormat);
             }
 
             return true;
@@ -433,7 +433,7 @@ namespace ComponentSpace.Saml2.Middleware
 
             string correlationID = GetCorrelationID(context);
 
-            await samlIdentityProvider.SendSloAsync(partnerName, correlationID);
+            await samlIdentityProvider.SendSloAsync(correlationID: correlationID);
 
             return true;
         }
