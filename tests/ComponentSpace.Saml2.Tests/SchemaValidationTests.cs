@@ -12,7 +12,7 @@ public class SchemaValidationTests
 		"ID=\"_r1\" Version=\"2.0\" IssueInstant=\"2026-01-01T00:00:00Z\" Destination=\"https://idp.example.com/sso\" " +
 		"ProtocolBinding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST\" AssertionConsumerServiceURL=\"https://sp.example.com/acs\">" +
 		"<saml:Issuer>https://sp.example.com</saml:Issuer>" +
-		"<samlp:NameIDPolicy Format=\"urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified\" AllowCreate=\"true\"/>" +
+		"<samlp:NameIDPolicy Format=\"urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified\" AllowCreate=\"true\" />" +
 		"</samlp:AuthnRequest>";
 
 	private static XmlElement Element(string xml)

@@ -205,8 +205,7 @@ namespace ComponentSpace.Saml2.Bindings.Artifact
                     logger.LogDebug($"URL: {url}");
                 }
 
-                var base64Artifact = Convert.ToBase64String(Encoding.UTF8.GetBytes(artifactString));
-                var httpPostFormContent = httpPostForm.Create(url, "SAMLart", base64Artifact, "RelayState", relayState);
+                var httpPostFormContent = httpPostForm.Create(url, "SAMLart", artifactString, "RelayState", relayState);
                 logger.LogDebug($"HTML form: {httpPostFormContent.HtmlForm}");
 
                 return httpPostFormContent;
