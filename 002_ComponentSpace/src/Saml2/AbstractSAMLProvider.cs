@@ -12,7 +12,6 @@ using ComponentSpace.SAML2.Bindings;
 using ComponentSpace.SAML2.Configuration;
 using ComponentSpace.SAML2.Data;
 using ComponentSpace.SAML2.Exceptions;
-using ComponentSpace.SAML2.Logging;
 using ComponentSpace.SAML2.Metadata;
 using ComponentSpace.SAML2.Notifications;
 using ComponentSpace.SAML2.Protocols;

@@ -577,7 +577,7 @@ namespace ComponentSpace.SAML2
 		Subject CreateSAMLSubject(string userName, string assertionConsumerServiceUrl)
 		{
 			// Create the subject.
-			NameID nameId = new NameID(userName, null, null, partnerServiceProviderConfiguration.NameIDFormat);
+			NameID nameId = new NameID(userName, null, null, partnerServiceProviderConfiguration.NameIDFormat, null);
 			Subject subject = new Subject(nameId);
 
 			// Create bearer subject confirmation.
@@ -639,7 +639,7 @@ namespace ComponentSpace.SAML2
 			SAMLAssertion samlAssertion = new SAMLAssertion();
 
 			// Add the issuer name.
-			samlAssertion.Issuer = new Issuer(localIdentityProviderConfiguration.Name, null, null, partnerServiceProviderConfiguration.IssuerFormat);
+			samlAssertion.Issuer = new Issuer(localIdentityProviderConfiguration.Name, null, null, partnerServiceProviderConfiguration.IssuerFormat, null);
 
 			// Create assertion conditions.
 			samlAssertion.Conditions = new Conditions(partnerServiceProviderConfiguration.AssertionLifeTime);
@@ -694,13 +694,13 @@ namespace ComponentSpace.SAML2
 
 			samlResponse.Destination = assertionConsumerServiceUrl;
 
-			samlResponse.Issuer = new Issuer(localIdentityProviderConfiguration.Name, null, null, partnerServiceProviderConfiguration.IssuerFormat);
+			samlResponse.Issuer = new Issuer(localIdentityProviderConfiguration.Name, null, null, partnerServiceProviderConfiguration.IssuerFormat, null);
 
 			XmlElement samlResponseElement;
 
 			if (status == null)
 			{
-				samlResponse.Status = new Status("urn:oasis:names:tc:SAML:2.0:status:Success");
+				samlResponse.Status = new Status("urn:oasis:names:tc:SAML:2.0:status:Success", null);
 
 				XmlElement samlAssertionElement = CreateSAMLAssertion(userName, attributes, authnContext, assertionConsumerServiceUrl).ToXml();
 		

@@ -11,6 +11,7 @@ using System.Web;
 using System.Xml;
 using System.Text;
 using System;
+using ComponentSpace.SAML2.Exceptions;
 
 namespace ComponentSpace.SAML2
 {
@@ -264,9 +265,24 @@ namespace ComponentSpace.SAML2
 		}
 
 		/// <summary>
+		/// The metadata namespace URI.
+		/// </summary>
+		public const string MetadataNamespaceURI = NamespaceURIs.Metadata;
+
+		/// <summary>
+		/// The metadata namespace prefix.
+		/// </summary>
+		public const string MetadataNamespacePrefix = Prefixes.MD;
+
+		/// <summary>
+		/// The XML signature namespace URI.
+		/// </summary>
+		public const string XMLSignatureNamespaceURI = System.Security.Cryptography.Xml.SignedXml.XmlDsigNamespaceUrl;
+
+		/// <summary>
 		/// The current HTTP context.
 		/// </summary>
-		private static HttpContext httpContext;
+		private static HttpContextBase httpContext;
 
 		/// <summary>
 		/// Specifies whether the date/time will have millisecond precision.
@@ -288,7 +304,7 @@ namespace ComponentSpace.SAML2
 			try
 			{
 				// Null when the type is first touched outside a web request.
-				httpContext = HttpContext.Current;
+				httpContext = System.Web.HttpContext.Current != null ? new HttpContextWrapper(System.Web.HttpContext.Current) : null;
 			}
 			catch (Exception)
 			{
@@ -298,13 +314,135 @@ namespace ComponentSpace.SAML2
 		/// <summary>
 		/// Gets or sets the HTTP context.
 		/// </summary>
-		public static HttpContext HttpContext
+		public static HttpContextBase HttpContext
 		{
 			get { return httpContext; }
 
 			// The field is static, so an assignment replaces the context for every caller in the
 			// application domain, not just the current thread or request.
 			set	{ httpContext = value; }
+		}
+
+		/// <summary>
+		/// Gets the HTTP context: the one set through the HttpContext property, or else the current web request's.
+		/// </summary>
+		/// <returns>The HTTP context.</returns>
+		public static HttpContextBase GetHttpContext()
+		{
+			if (httpContext != null)
+				return httpContext;
+
+			if (System.Web.HttpContext.Current != null)
+				return new HttpContextWrapper(System.Web.HttpContext.Current);
+
+			throw new SAMLEnvironmentException("There is no HTTP context. Outside a web request, set SAML.HttpContext to a SAMLHttpContext.");
+		}
+
+		/// <summary>
+		/// Gets the HTTP session state of the HTTP context.
+		/// </summary>
+		/// <returns>The HTTP session state.</returns>
+		public static HttpSessionStateBase GetHttpSessionState()
+		{
+			HttpSessionStateBase httpSessionState = GetHttpContext().Session;
+
+			if (httpSessionState == null)
+				throw new SAMLEnvironmentException("There is no HTTP session state.");
+
+			return httpSessionState;
+		}
+
+		/// <summary>
+		/// Converts a URL to an absolute URL. A relative URL (starting with / or ~/) is resolved against
+		/// the HTTP request's URL, and with the https scheme if requested. An absolute URL is returned unchanged.
+		/// </summary>
+		/// <param name="url">The URL.</param>
+		/// <param name="resolveToHttps">Flag indicating whether a relative URL resolves to https.</param>
+		/// <returns>The absolute URL.</returns>
+		public static string ToAbsoluteURL(string url, bool resolveToHttps)
+		{
+			if (string.IsNullOrEmpty(url) || url.Contains("://"))
+				return url;
+
+			if (url.StartsWith("~/"))
+				url = (HttpRuntime.AppDomainAppVirtualPath ?? "/").TrimEnd('/') + url.Substring(1);
+
+			UriBuilder uriBuilder = new UriBuilder(new Uri(GetHttpContext().Request.Url, url));
+
+			if (resolveToHttps && uriBuilder.Scheme == Uri.UriSchemeHttp)
+			{
+				uriBuilder.Scheme = Uri.UriSchemeHttps;
+
+				if (uriBuilder.Port == 80)
+					uriBuilder.Port = -1;
+			}
+
+			return uriBuilder.Uri.AbsoluteUri;
+		}
+
+		/// <summary>
+		/// Removes the invisible Unicode format characters, such as the left-to-right mark that is copied
+		/// along with a certificate thumbprint from the Windows certificate dialog.
+		/// </summary>
+		/// <param name="text">The text.</param>
+		/// <returns>The text without Unicode format characters.</returns>
+		public static string RemoveUnicodeMarkerCharacters(string text)
+		{
+			if (text == null)
+				return null;
+
+			StringBuilder stringBuilder = new StringBuilder(text.Length);
+
+			foreach (char c in text)
+			{
+				if (char.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.Format)
+					stringBuilder.Append(c);
+			}
+
+			return stringBuilder.ToString();
+		}
+
+		/// <summary>
+		/// Indicates whether the SAML message is a request rather than a response.
+		/// </summary>
+		/// <param name="samlMessage">The SAML message.</param>
+		/// <returns><c>true</c> if a request; <c>false</c> if a response.</returns>
+		public static bool IsSAMLRequest(XmlElement samlMessage)
+		{
+			// Every SAML protocol response (Response, LogoutResponse, ArtifactResponse and so on)
+			// ends with Response; every other protocol message is a request or query.
+			return !samlMessage.LocalName.EndsWith(ElementNames.Response, StringComparison.Ordinal);
+		}
+
+		/// <summary>
+		/// Converts an XML element to its base64-encoded UTF-8 text.
+		/// </summary>
+		/// <param name="xmlElement">The XML element.</param>
+		/// <returns>The base64 string.</returns>
+		public static string ToBase64String(XmlElement xmlElement)
+		{
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(xmlElement.OuterXml));
+		}
+
+		/// <summary>
+		/// Converts base64-encoded UTF-8 XML text to an XML element.
+		/// </summary>
+		/// <param name="base64String">The base64 string.</param>
+		/// <returns>The XML element.</returns>
+		public static XmlElement FromBase64String(string base64String)
+		{
+			string xmlString = null;
+
+			try
+			{
+				xmlString = Encoding.UTF8.GetString(Convert.FromBase64String(base64String));
+			}
+			catch (Exception exception)
+			{
+				throw new SAMLSerializationException("Failed to convert base64 text: " + base64String, exception);
+			}
+
+			return ToXmlElement(xmlString);
 		}
 
 		/// <summary>

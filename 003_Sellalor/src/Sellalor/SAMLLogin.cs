@@ -42,7 +42,7 @@ namespace Sellalor
         SignAuthnRequest = ASignAuthnRequest,
         SingleSignOnServiceUrl = SSOUrl,
         SingleLogoutServiceUrl = SLOUrl,
-        PartnerCertificateFile = APartnerCertificateFile
+        PartnerCertificates = { new CertificateConfiguration { FileName = APartnerCertificateFile } }
       };
       // Save the config
       samlConfiguration.AddPartnerIdentityProvider(partnerIdentityProvider);
@@ -59,8 +59,8 @@ namespace Sellalor
       {
         Name = AProviderName,
         AssertionConsumerServiceUrl = AAssertionConsumerServiceUrl,
-        LocalCertificateFile = ALocalCertificateFile,
-        LocalCertificatePassword = ALocalCertificatePassword
+        LocalCertificates = { new CertificateConfiguration { FileName = ALocalCertificateFile,
+          Password = ALocalCertificatePassword } }
       };
       // Save the config
       samlConfiguration.LocalServiceProviderConfiguration = localServiceProvider;
@@ -86,7 +86,7 @@ namespace Sellalor
     // Login response reception, parsing and packing
     public string ReceiveSSO(string samlMessage)
     {
-      var samlRequest = new SAMLHttpRequest(samlMessage, null);
+      var samlRequest = new SAMLHttpRequest(samlMessage, null, null, null);
       var output = new SSOReceiveData();
       // Fill in the output object
       SAMLServiceProvider.ReceiveSSO(samlRequest, out output.isInResponseTo,

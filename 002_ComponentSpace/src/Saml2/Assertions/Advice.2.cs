@@ -4,6 +4,7 @@ namespace ComponentSpace.SAML2.Assertions
 	using System.Xml;
 	using System.Collections;
 	using ComponentSpace.SAML2.Exceptions;
+	using SAMLConstants = ComponentSpace.SAML2.Protocols.SAMLConstants;
 
 	/// <summary>
 	/// Defines SAML advice.

@@ -3,6 +3,7 @@ namespace ComponentSpace.SAML2.Assertions
 	using System;
 	using System.Xml;
 	using ComponentSpace.SAML2.Exceptions;
+	using SAMLConstants = ComponentSpace.SAML2.Protocols.SAMLConstants;
 
 	/// <summary>
 	/// Defines a reference to a SAML assertion located by its ID.

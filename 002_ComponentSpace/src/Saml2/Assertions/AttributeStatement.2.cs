@@ -5,6 +5,7 @@ namespace ComponentSpace.SAML2.Assertions
 	using System.Collections;
 	using System.Collections.Generic;
 	using ComponentSpace.SAML2.Exceptions;
+	using SAMLConstants = ComponentSpace.SAML2.Protocols.SAMLConstants;
 
 	/// <summary>
 	/// Defines an attribute statement.

@@ -47,7 +47,7 @@ namespace ComponentSpace.SAML2.Assertions
 
       if (xmlElement.HasAttribute("AuthnInstant"))
       {
-        authnInstant = ComponentSpace.SAML2.Utility.SAML.ToDateTime(xmlElement.GetAttribute("AuthnInstant").Trim());
+        authnInstant = ComponentSpace.SAML2.SAML.ToDateTime(xmlElement.GetAttribute("AuthnInstant").Trim());
       }
 
       if (xmlElement.HasAttribute("SessionIndex"))
@@ -57,7 +57,7 @@ namespace ComponentSpace.SAML2.Assertions
 
       if (xmlElement.HasAttribute("SessionNotOnOrAfter"))
       {
-        sessionNotOnOrAfter = ComponentSpace.SAML2.Utility.SAML.ToDateTime(xmlElement.GetAttribute("SessionNotOnOrAfter").Trim());
+        sessionNotOnOrAfter = ComponentSpace.SAML2.SAML.ToDateTime(xmlElement.GetAttribute("SessionNotOnOrAfter").Trim());
       }
 
       foreach (XmlNode xmlNode in xmlElement.ChildNodes)
@@ -134,7 +134,7 @@ namespace ComponentSpace.SAML2.Assertions
 
       if (authnInstant != DateTime.MinValue)
       {
-        xmlElement.SetAttribute("AuthnInstant", ComponentSpace.SAML2.Utility.SAML.ToDateTimeString(authnInstant));
+        xmlElement.SetAttribute("AuthnInstant", ComponentSpace.SAML2.SAML.ToDateTimeString(authnInstant));
       }
 
       if (!String.IsNullOrEmpty(sessionIndex))
@@ -144,10 +144,10 @@ namespace ComponentSpace.SAML2.Assertions
 
       if (sessionNotOnOrAfter != DateTime.MaxValue)
       {
-        xmlElement.SetAttribute("SessionNotOnOrAfter", ComponentSpace.SAML2.Utility.SAML.ToDateTimeString(sessionNotOnOrAfter));
+        xmlElement.SetAttribute("SessionNotOnOrAfter", ComponentSpace.SAML2.SAML.ToDateTimeString(sessionNotOnOrAfter));
       }
 
-      xmlElement.SetAttribute("AuthnInstant", ComponentSpace.SAML2.Utility.SAML.ToDateTimeString(authnInstant));
+      xmlElement.SetAttribute("AuthnInstant", ComponentSpace.SAML2.SAML.ToDateTimeString(authnInstant));
 
       if (subjectLocality != null)
       {

@@ -30,6 +30,11 @@ namespace ComponentSpace.SAML2.Bindings
 		}
 
 		/// <summary>
+		/// The HTTP method of the HTTP Redirect binding.
+		/// </summary>
+		public const string HttpGetMethod = "GET";
+
+		/// <summary>
 		/// Buffer size used for deflate.
 		/// </summary>
 		private const int bufferSize = 1024;

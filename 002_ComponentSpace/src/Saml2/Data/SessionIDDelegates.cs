@@ -100,7 +100,7 @@ namespace ComponentSpace.SAML2.Data
 		/// </summary>
 		public static string GetSessionIDFromHttpSessionState()
 		{
-			HttpSessionState httpSessionState = SAML.GetHttpSessionState();
+			HttpSessionStateBase httpSessionState = SAML.GetHttpSessionState();
 			string sessionID = httpSessionState.SessionID;
 
 			if (String.IsNullOrEmpty((string)httpSessionState[sessionID]))

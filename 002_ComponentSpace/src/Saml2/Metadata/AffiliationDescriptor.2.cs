@@ -9,7 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using ComponentSpace.SAML2.Assertion;
+using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Utility;
 using ComponentSpace.SAML2.XmlSecurity.Signature;

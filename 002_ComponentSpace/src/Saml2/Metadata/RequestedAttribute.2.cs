@@ -52,7 +52,7 @@ namespace ComponentSpace.SAML2.Metadata
 
             // Extract the attribute.
             if (xmlElement.HasAttribute("isRequired"))
-                isRequired = ComponentSpace.SAML2.Utility.SAML.ToBoolean(xmlElement.GetAttribute("isRequired").Trim());
+                isRequired = ComponentSpace.SAML2.SAML.ToBoolean(xmlElement.GetAttribute("isRequired").Trim());
         }
 
         /// <summary>

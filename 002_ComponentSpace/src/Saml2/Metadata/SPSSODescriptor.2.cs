@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Utility;
+using SAMLConstants = ComponentSpace.SAML2.Protocols.SAMLConstants;
 
 namespace ComponentSpace.SAML2.Metadata
 {

@@ -2,6 +2,7 @@ using System.Xml;
 using System.Collections.Generic;
 
 using ComponentSpace.SAML2.Utility;
+using SAMLConstants = ComponentSpace.SAML2.Protocols.SAMLConstants;
 
 namespace ComponentSpace.SAML2.Metadata
 {

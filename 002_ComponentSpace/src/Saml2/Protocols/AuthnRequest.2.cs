@@ -88,11 +88,11 @@ namespace ComponentSpace.SAML2.Protocols
 
 			// The forceAuthn attribute is optional.
 			if (xmlElement.HasAttribute(SAMLIdentifiers.AttributeNames.FORCEAUTHN))
-				forceAuthn = Utility.SAML.ToBoolean(xmlElement.GetAttribute(SAMLIdentifiers.AttributeNames.FORCEAUTHN).Trim());
+				forceAuthn = SAML.ToBoolean(xmlElement.GetAttribute(SAMLIdentifiers.AttributeNames.FORCEAUTHN).Trim());
 
 			// The isPassive attribute is optional.
 			if (xmlElement.HasAttribute(SAMLIdentifiers.AttributeNames.ISPASSIVE))
-				isPassive = Utility.SAML.ToBoolean(xmlElement.GetAttribute(SAMLIdentifiers.AttributeNames.ISPASSIVE).Trim());
+				isPassive = SAML.ToBoolean(xmlElement.GetAttribute(SAMLIdentifiers.AttributeNames.ISPASSIVE).Trim());
 
 			// The protocolBinding attribute is optional.
 			if (xmlElement.HasAttribute(SAMLIdentifiers.AttributeNames.PROTOCOLBINDING))

@@ -12,8 +12,6 @@ using System.Xml;
 using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Bindings;
 using ComponentSpace.SAML2.Exceptions;
-using ComponentSpace.SAML2.Schema.Metadata;
-using ComponentSpace.SAML2.Schema.Protocol;
 using ComponentSpace.SAML2.Utility;
 
 #endregion

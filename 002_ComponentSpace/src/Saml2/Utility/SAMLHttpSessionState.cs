@@ -47,5 +47,10 @@ namespace ComponentSpace.SAML2.Utility
 				return sessionID;
 			}
 		}
+
+		public override void Remove(string name)
+		{
+			items.Remove(name);
+		}
 	}
 }

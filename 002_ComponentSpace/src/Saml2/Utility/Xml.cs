@@ -384,7 +384,7 @@ namespace ComponentSpace.SAML2.Utility
 		/// <param name="attributeName">The attribute name.</param>
 		/// <param name="defaultValue">The default value.</param>
 		/// <returns>The XML attribute value.</returns>
-		public static string GetOptionalAttribute(XmlElement xmlElement, string attributeName, string defaultValue)
+		public static string GetOptionalAttribute(XmlElement xmlElement, string attributeName, string defaultValue = null)
 		{
 			string value = xmlElement.GetAttribute(attributeName);
 

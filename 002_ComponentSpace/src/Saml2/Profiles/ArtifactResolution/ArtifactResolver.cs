@@ -12,7 +12,6 @@ using System.Xml;
 using System.Net;
 using ComponentSpace.SAML2.Bindings;
 using ComponentSpace.SAML2.Protocols;
-using ComponentSpace.SAML2.XmlSig;
 using ComponentSpace.SAML2.Exceptions;
 
 namespace ComponentSpace.SAML2.Profiles.ArtifactResolution
