@@ -152,6 +152,44 @@ public class BindingTests
 		Assert.Equal("script-src 'sha256-" + Convert.ToBase64String(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(script))) + "'", hashForm.HttpHeaders["Content-Security-Policy"].ToString());
 	}
 
+	[Fact]
+	public async Task EachRequestIsClaimedByItsOwnBindingOnly()
+	{
+		using var serviceProvider = HostServices.Build();
+
+		string Claimants()
+		{
+			return string.Concat(
+				serviceProvider.GetRequiredService<IHttpRedirectBinding>().IsValid() ? "R" : "",
+				serviceProvider.GetRequiredService<IHttpPostBinding>().IsValid() ? "P" : "",
+				serviceProvider.GetRequiredService<IHttpArtifactBinding>().IsValid() ? "A" : "",
+				serviceProvider.GetRequiredService<ISoapBinding>().IsValid() ? "S" : "",
+				ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).IsValid() ? "U" : "");
+		}
+
+		HostServices.Request(serviceProvider, queryString: "?SAMLRequest=abc");
+		Assert.Equal("R", Claimants());
+
+		HostServices.Request(serviceProvider, queryString: "?SAMLart=abc");
+		Assert.Equal("A", Claimants());
+
+		HostServices.Request(serviceProvider, queryString: "?ID=_a1");
+		Assert.Equal("U", Claimants());
+
+		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLResponse"] = "abc" });
+		Assert.Equal("P", Claimants());
+
+		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLart"] = "abc" });
+		Assert.Equal("A", Claimants());
+
+		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["RelayState"] = "abc" });
+		Assert.Equal("", Claimants());
+		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpPostBinding>().ReceiveMessageAsync());
+
+		HostServices.Request(serviceProvider, "POST").Request.ContentType = "text/xml; charset=utf-8";
+		Assert.Equal("S", Claimants());
+	}
+
 	// C11: HTTP-Artifact sends a type 4 artifact by redirect or by form, and the receiver gets the same artifact back.
 	[Theory]
 	[InlineData(ArtifactEncoding.Url)]

@@ -247,6 +247,32 @@ public class CertificateTests
 	}
 
 	[Fact]
+	public void ChainCheckRefusesCertificatesFromAnUntrustedIssuerButNotSelfSignedOnes()
+	{
+		using var issuerKey = RSA.Create(2048);
+		var issuerRequest = new CertificateRequest("CN=untrusted-ca", issuerKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+		issuerRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+		using var issuer = issuerRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+
+		using var leafKey = RSA.Create(2048);
+		using var leaf = new CertificateRequest("CN=leaf", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+			.Create(issuer, DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddMonths(1), [1, 2, 3, 4]);
+
+		using var serviceProvider = HostServices.Build(configureServices: services => services.Configure<CertificateValidationOptions>(o =>
+		{
+			o.EnableChainCheck = true;
+			o.RevocationMode = X509RevocationMode.NoCheck;
+		}));
+		var validators = serviceProvider.GetRequiredService<CertificateValidators>();
+
+		Assert.False(validators.Validate(leaf));
+		Assert.True(validators.Validate(issuer));
+
+		using var defaultServiceProvider = HostServices.Build();
+		Assert.True(defaultServiceProvider.GetRequiredService<CertificateValidators>().Validate(leaf));
+	}
+
+	[Fact]
 	public async Task CachedLoaderServesAFileAgainAfterItIsGone()
 	{
 		using var certificate = TestCertificates.Create();
