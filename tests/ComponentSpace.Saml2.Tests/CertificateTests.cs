@@ -273,6 +273,51 @@ public class CertificateTests
 	}
 
 	[Fact]
+	public async Task StoreCertificatesAreFoundByThumbprintSerialNumberOrSubject()
+	{
+		var subjectName = "CN=store-" + Guid.NewGuid().ToString("N");
+		using var certificate = TestCertificates.Create(subjectName);
+		using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+
+		store.Open(OpenFlags.ReadWrite);
+		store.Add(certificate);
+
+		try
+		{
+			using var serviceProvider = HostServices.Build();
+			var certificateManager = serviceProvider.GetRequiredService<ICertificateManager>();
+
+			// Thumbprints and serial numbers are often copied with spaces between the bytes.
+			var spacedThumbprint = string.Join(" ", certificate.Thumbprint.Chunk(2).Select(c => new string(c)));
+			var partner = new PartnerIdentityProviderConfiguration
+			{
+				Name = "idp",
+				PartnerCertificates =
+				[
+					new Certificate { StoreLocation = "CurrentUser", Thumbprint = spacedThumbprint.ToLowerInvariant() },
+					new Certificate { StoreLocation = "CurrentUser", SerialNumber = certificate.SerialNumber },
+					new Certificate { StoreLocation = "CurrentUser", SubjectName = subjectName }
+				]
+			};
+
+			var certificates = await certificateManager.GetPartnerIdentityProviderSignatureCertificatesAsync(partner);
+
+			Assert.Equal(3, certificates.Count);
+			Assert.All(certificates, c => Assert.Equal(certificate.Thumbprint, c.Thumbprint));
+
+			partner.PartnerCertificates = [new Certificate { StoreLocation = "CurrentUser", Thumbprint = "00" }];
+			await Assert.ThrowsAsync<SamlCertificateException>(() => certificateManager.GetPartnerIdentityProviderSignatureCertificatesAsync(partner));
+
+			partner.PartnerCertificates = [new Certificate { StoreLocation = "CurrentUser" }];
+			await Assert.ThrowsAsync<SamlCertificateException>(() => certificateManager.GetPartnerIdentityProviderSignatureCertificatesAsync(partner));
+		}
+		finally
+		{
+			store.Remove(certificate);
+		}
+	}
+
+	[Fact]
 	public async Task CachedLoaderServesAFileAgainAfterItIsGone()
 	{
 		using var certificate = TestCertificates.Create();
