@@ -32,7 +32,7 @@ public class BindingTests
 
 	private static async Task<string> SendRedirectAsync(IServiceProvider serviceProvider, string message, bool isResponse, string relayState, AsymmetricAlgorithm? key, string? signatureAlgorithm = null)
 	{
-		var httpContext = HostServices.Request(serviceProvider);
+		var httpContext = JoinedServices.Request(serviceProvider);
 
 		await serviceProvider.GetRequiredService<IHttpRedirectBinding>().SendMessageAsync("https://idp.example.com/sso?tenant=a", message, isResponse, relayState, key, signatureAlgorithm);
 
@@ -45,13 +45,13 @@ public class BindingTests
 	[Fact]
 	public async Task HttpRedirectSendsASignedMessageThatTheReceiverVerifies()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
 		var url = await SendRedirectAsync(serviceProvider, SchemaValidationTests.AuthnRequest, false, "/return?a=1&b=2", rsa);
 
 		Assert.StartsWith("https://idp.example.com/sso?tenant=a&SAMLRequest=", url);
 
-		HostServices.Request(serviceProvider, queryString: Query(url));
+		JoinedServices.Request(serviceProvider, queryString: Query(url));
 		var receiveResult = await serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync(rsa);
 
 		Assert.Equal(SchemaValidationTests.AuthnRequest, receiveResult.Message);
@@ -65,12 +65,12 @@ public class BindingTests
 	[InlineData("http://www.w3.org/2001/04/xmldsig-more#ecdsa-sha256", true)]
 	public async Task HttpRedirectSignsWithPssAndEcdsaKeys(string signatureAlgorithm, bool ecdsa)
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		using AsymmetricAlgorithm key = ecdsa ? ECDsa.Create(ECCurve.NamedCurves.nistP256) : RSA.Create(2048);
 
 		var url = await SendRedirectAsync(serviceProvider, LogoutResponse, true, "", key, signatureAlgorithm);
 
-		HostServices.Request(serviceProvider, queryString: Query(url));
+		JoinedServices.Request(serviceProvider, queryString: Query(url));
 		var redirectBinding = serviceProvider.GetRequiredService<IHttpRedirectBinding>();
 
 		Assert.Equal(LogoutResponse, (await redirectBinding.ReceiveMessageAsync(key)).Message);
@@ -83,21 +83,21 @@ public class BindingTests
 	[Fact]
 	public async Task HttpRedirectRefusesTamperedOrUnsignedMessagesWhenAKeyIsGiven()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
 		var url = await SendRedirectAsync(serviceProvider, SchemaValidationTests.AuthnRequest, false, "state1", rsa);
 
-		HostServices.Request(serviceProvider, queryString: Query(url).Replace("RelayState=state1", "RelayState=state2"));
+		JoinedServices.Request(serviceProvider, queryString: Query(url).Replace("RelayState=state1", "RelayState=state2"));
 		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync(rsa));
 
 		var unsignedUrl = await SendRedirectAsync(serviceProvider, SchemaValidationTests.AuthnRequest, false, "state1", null);
 		Assert.DoesNotContain("Signature", unsignedUrl);
 
-		HostServices.Request(serviceProvider, queryString: Query(unsignedUrl));
+		JoinedServices.Request(serviceProvider, queryString: Query(unsignedUrl));
 		Assert.False((await serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync()).IsSigned);
 		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync(rsa));
 
-		HostServices.Request(serviceProvider, "POST", Query(unsignedUrl));
+		JoinedServices.Request(serviceProvider, "POST", Query(unsignedUrl));
 		Assert.False(serviceProvider.GetRequiredService<IHttpRedirectBinding>().IsValid());
 		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync());
 	}
@@ -106,16 +106,16 @@ public class BindingTests
 	[Fact]
 	public async Task HttpPostSendsAFormWhosePostTheReceiverReads()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
-		var httpContext = HostServices.Request(serviceProvider);
+		var httpContext = JoinedServices.Request(serviceProvider);
 		await serviceProvider.GetRequiredService<IHttpPostBinding>().SendMessageAsync("https://sp.example.com/acs", LogoutResponse, true, "a&b\"c");
 
-		var htmlForm = HostServices.ResponseText(httpContext);
+		var htmlForm = JoinedServices.ResponseText(httpContext);
 		Assert.Contains("action=\"https://sp.example.com/acs\"", htmlForm);
 		Assert.Contains("text/html", httpContext.Response.Headers.ContentType.ToString());
 
-		HostServices.Post(serviceProvider, HiddenFormVariables(htmlForm));
+		JoinedServices.Post(serviceProvider, HiddenFormVariables(htmlForm));
 		var postBinding = serviceProvider.GetRequiredService<IHttpPostBinding>();
 		var receiveResult = await postBinding.ReceiveMessageAsync();
 
@@ -128,16 +128,16 @@ public class BindingTests
 	[Fact]
 	public async Task HttpPostFormAddsTheContentSecurityPolicyAndOtherVariables()
 	{
-		using var serviceProvider = HostServices.Build(configureServices: services => services.Configure<HttpPostFormOptions>(options =>
+		using var serviceProvider = JoinedServices.Build(configureServices: services => services.Configure<HttpPostFormOptions>(options =>
 		{
 			options.ContentSecurityPolicy = HttpPostFormOptions.ContentSecurityPolicyOption.Nonce;
 			options.OtherFormVariables = () => new Dictionary<string, string> { ["tenant"] = "<a>" };
 		}));
 
-		var httpContext = HostServices.Request(serviceProvider);
+		var httpContext = JoinedServices.Request(serviceProvider);
 		await serviceProvider.GetRequiredService<IHttpPostBinding>().SendMessageAsync("https://sp.example.com/acs", LogoutResponse, true);
 
-		var htmlForm = HostServices.ResponseText(httpContext);
+		var htmlForm = JoinedServices.ResponseText(httpContext);
 		var nonce = Regex.Match(httpContext.Response.Headers.ContentSecurityPolicy.ToString(), "script-src 'nonce-([^']+)'").Groups[1].Value;
 
 		Assert.NotEmpty(nonce);
@@ -145,7 +145,7 @@ public class BindingTests
 		Assert.Equal(["SAMLResponse", "tenant"], HiddenFormVariables(htmlForm).Keys);
 		Assert.Contains("value=\"&lt;a&gt;\"", htmlForm);
 
-		using var hashServiceProvider = HostServices.Build(configureServices: services => services.Configure<HttpPostFormOptions>(options => options.ContentSecurityPolicy = HttpPostFormOptions.ContentSecurityPolicyOption.Hash));
+		using var hashServiceProvider = JoinedServices.Build(configureServices: services => services.Configure<HttpPostFormOptions>(options => options.ContentSecurityPolicy = HttpPostFormOptions.ContentSecurityPolicyOption.Hash));
 		var hashForm = hashServiceProvider.GetRequiredService<IHttpPostForm>().Create("https://sp.example.com/acs", "SAMLResponse", "x");
 		var script = new HttpPostFormOptions().JavaScript.Trim().Replace("<script>", "").Replace("</script>", "").Replace("\r", "");
 
@@ -155,7 +155,7 @@ public class BindingTests
 	[Fact]
 	public async Task EachRequestIsClaimedByItsOwnBindingOnly()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
 		string Claimants()
 		{
@@ -167,26 +167,26 @@ public class BindingTests
 				ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).IsValid() ? "U" : "");
 		}
 
-		HostServices.Request(serviceProvider, queryString: "?SAMLRequest=abc");
+		JoinedServices.Request(serviceProvider, queryString: "?SAMLRequest=abc");
 		Assert.Equal("R", Claimants());
 
-		HostServices.Request(serviceProvider, queryString: "?SAMLart=abc");
+		JoinedServices.Request(serviceProvider, queryString: "?SAMLart=abc");
 		Assert.Equal("A", Claimants());
 
-		HostServices.Request(serviceProvider, queryString: "?ID=_a1");
+		JoinedServices.Request(serviceProvider, queryString: "?ID=_a1");
 		Assert.Equal("U", Claimants());
 
-		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLResponse"] = "abc" });
+		JoinedServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLResponse"] = "abc" });
 		Assert.Equal("P", Claimants());
 
-		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLart"] = "abc" });
+		JoinedServices.Post(serviceProvider, new Dictionary<string, string> { ["SAMLart"] = "abc" });
 		Assert.Equal("A", Claimants());
 
-		HostServices.Post(serviceProvider, new Dictionary<string, string> { ["RelayState"] = "abc" });
+		JoinedServices.Post(serviceProvider, new Dictionary<string, string> { ["RelayState"] = "abc" });
 		Assert.Equal("", Claimants());
 		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpPostBinding>().ReceiveMessageAsync());
 
-		HostServices.Request(serviceProvider, "POST").Request.ContentType = "text/xml; charset=utf-8";
+		JoinedServices.Request(serviceProvider, "POST").Request.ContentType = "text/xml; charset=utf-8";
 		Assert.Equal("S", Claimants());
 	}
 
@@ -196,23 +196,23 @@ public class BindingTests
 	[InlineData(ArtifactEncoding.Form)]
 	public async Task HttpArtifactSendsAnArtifactTheReceiverCanParse(ArtifactEncoding encoding)
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var artifact = new HttpArtifactType4
 		{
 			SourceID = HttpArtifactType4.CreateSourceId("https://idp.example.com"),
 			MessageHandle = HttpArtifactType4.CreateMessageHandle()
 		};
 
-		var httpContext = HostServices.Request(serviceProvider);
+		var httpContext = JoinedServices.Request(serviceProvider);
 		await serviceProvider.GetRequiredService<IHttpArtifactBinding>().SendArtifactAsync("https://sp.example.com/acs", encoding, artifact, "state");
 
 		if (encoding == ArtifactEncoding.Url)
 		{
-			HostServices.Request(serviceProvider, queryString: Query(httpContext.Response.Headers.Location!));
+			JoinedServices.Request(serviceProvider, queryString: Query(httpContext.Response.Headers.Location!));
 		}
 		else
 		{
-			HostServices.Post(serviceProvider, HiddenFormVariables(HostServices.ResponseText(httpContext)));
+			JoinedServices.Post(serviceProvider, HiddenFormVariables(JoinedServices.ResponseText(httpContext)));
 		}
 
 		var artifactBinding = serviceProvider.GetRequiredService<IHttpArtifactBinding>();
@@ -256,8 +256,8 @@ public class BindingTests
 			await soapBinding.SendResponseAsync(LogoutResponse);
 		});
 
-		using var serviceProvider = HostServices.Build();
-		HostServices.Request(serviceProvider);
+		using var serviceProvider = JoinedServices.Build();
+		JoinedServices.Request(serviceProvider);
 
 		var receiveResult = await serviceProvider.GetRequiredService<ISoapBinding>().SendRequestReceiveResponseAsync(partner.Urls.First() + "/soap", SchemaValidationTests.AuthnRequest);
 
@@ -289,8 +289,8 @@ public class BindingTests
 			}
 		});
 
-		using var serviceProvider = HostServices.Build();
-		HostServices.Request(serviceProvider);
+		using var serviceProvider = JoinedServices.Build();
+		JoinedServices.Request(serviceProvider);
 		var soapBinding = serviceProvider.GetRequiredService<ISoapBinding>();
 
 		foreach (var path in new[] { "/error", "/html", "/empty" })
@@ -298,7 +298,7 @@ public class BindingTests
 			await Assert.ThrowsAsync<SamlBindingException>(() => soapBinding.SendRequestReceiveResponseAsync(partner.Urls.First() + path, SchemaValidationTests.AuthnRequest));
 		}
 
-		HostServices.Request(serviceProvider, "POST").Request.ContentType = "application/json";
+		JoinedServices.Request(serviceProvider, "POST").Request.ContentType = "application/json";
 		Assert.False(serviceProvider.GetRequiredService<ISoapBinding>().IsValid());
 	}
 
@@ -324,8 +324,8 @@ public class BindingTests
 			}
 		});
 
-		using var serviceProvider = HostServices.Build();
-		HostServices.Request(serviceProvider);
+		using var serviceProvider = JoinedServices.Build();
+		JoinedServices.Request(serviceProvider);
 		IPaosBinding client = ActivatorUtilities.CreateInstance<PaosBinding>(serviceProvider);
 
 		var receiveResult = await client.ReceiveRequestAsync(serviceProviderHost.Urls.First() + "/ecp");
@@ -335,7 +335,7 @@ public class BindingTests
 		Assert.Equal("urn:oasis:names:tc:SAML:2.0:bindings:PAOS", receiveResult.Binding);
 		Assert.Equal(LogoutResponse, receivedResponse);
 
-		HostServices.Request(serviceProvider);
+		JoinedServices.Request(serviceProvider);
 		Assert.False(ActivatorUtilities.CreateInstance<PaosBinding>(serviceProvider).IsValid());
 	}
 
@@ -353,8 +353,8 @@ public class BindingTests
 			await uriBinding.SendResponseAsync(XmlSecurityTests.Assertion.Replace("_a1", id));
 		});
 
-		using var serviceProvider = HostServices.Build();
-		HostServices.Request(serviceProvider);
+		using var serviceProvider = JoinedServices.Build();
+		JoinedServices.Request(serviceProvider);
 
 		var receiveResult = await ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).SendIDReceiveResponseAsync(partner.Urls.First() + "/assertion?tenant=a", "_id 1&2");
 

@@ -10,7 +10,7 @@ public class CacheTests
 	[Fact]
 	public async Task IDCacheDetectsReplayAndArtifactCacheResolvesOnce()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var idCache = serviceProvider.GetRequiredService<IIDCache>();
 		var artifactCache = serviceProvider.GetRequiredService<IArtifactCache>();
 		var id = "_" + Guid.NewGuid().ToString("N");
@@ -27,7 +27,7 @@ public class CacheTests
 	[Fact]
 	public async Task RemovedIDsMayBeAddedAgain()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var idCache = serviceProvider.GetRequiredService<IIDCache>();
 
 		await idCache.AddAsync("_id", DateTime.UtcNow.AddMinutes(5));

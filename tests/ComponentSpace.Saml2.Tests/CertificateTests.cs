@@ -16,7 +16,7 @@ namespace ComponentSpace.Saml2.Tests;
 /// <summary>
 /// The services as a host registers them: configuration, logging and AddSaml.
 /// </summary>
-internal static class HostServices
+internal static class JoinedServices
 {
 	public static ServiceProvider Build(Action<SamlConfigurations>? configureSaml = null, IDictionary<string, string?>? settings = null, Action<IServiceCollection>? configureServices = null)
 	{
@@ -106,7 +106,7 @@ internal static class LoopbackPartner
 /// <summary>
 /// Self-signed certificates made for the tests, and their files.
 /// </summary>
-internal static class TestCertificates
+internal static class SelfSignedCertificates
 {
 	public static X509Certificate2 Create(string subjectName = "CN=saml-test", DateTimeOffset? notBefore = null, DateTimeOffset? notAfter = null)
 	{
@@ -158,12 +158,12 @@ public class CertificateTests
 	[Fact]
 	public async Task CertificateManagerLoadsLocalAndPartnerCertificates()
 	{
-		var directory = TestCertificates.NewDirectory();
-		using var localCertificate = TestCertificates.Create("CN=idp");
-		using var partnerCertificate = TestCertificates.Create("CN=sp");
-		var localFileName = TestCertificates.WritePfx(localCertificate, directory, "password");
+		var directory = SelfSignedCertificates.NewDirectory();
+		using var localCertificate = SelfSignedCertificates.Create("CN=idp");
+		using var partnerCertificate = SelfSignedCertificates.Create("CN=sp");
+		var localFileName = SelfSignedCertificates.WritePfx(localCertificate, directory, "password");
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var certificateManager = serviceProvider.GetRequiredService<ICertificateManager>();
 
 		var local = new LocalIdentityProviderConfiguration
@@ -174,7 +174,7 @@ public class CertificateTests
 		var partner = new PartnerServiceProviderConfiguration
 		{
 			Name = "https://sp.example.com",
-			PartnerCertificates = [new Certificate { String = TestCertificates.Base64(partnerCertificate) }]
+			PartnerCertificates = [new Certificate { String = SelfSignedCertificates.Base64(partnerCertificate) }]
 		};
 
 		var signatureCertificates = await certificateManager.GetLocalIdentityProviderSignatureCertificatesAsync(local, partner);
@@ -188,12 +188,12 @@ public class CertificateTests
 	[Fact]
 	public async Task CertificateManagerSelectsByUseAndNeedsPrivateKeysForLocalCertificates()
 	{
-		using var signing = TestCertificates.Create("CN=signing");
-		using var encryption = TestCertificates.Create("CN=encryption");
-		using var publicOnly = TestCertificates.Create("CN=public-only");
-		var directory = TestCertificates.NewDirectory();
+		using var signing = SelfSignedCertificates.Create("CN=signing");
+		using var encryption = SelfSignedCertificates.Create("CN=encryption");
+		using var publicOnly = SelfSignedCertificates.Create("CN=public-only");
+		var directory = SelfSignedCertificates.NewDirectory();
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var certificateManager = serviceProvider.GetRequiredService<ICertificateManager>();
 
 		var local = new LocalServiceProviderConfiguration
@@ -201,15 +201,15 @@ public class CertificateTests
 			Name = "https://sp.example.com",
 			LocalCertificates =
 			[
-				new Certificate { FileName = TestCertificates.WritePfx(signing, directory, "p"), Password = "p", Use = "Signature" },
-				new Certificate { FileName = TestCertificates.WritePfx(encryption, directory, "p"), Password = "p", Use = "Encryption" },
-				new Certificate { FileName = TestCertificates.WriteCer(publicOnly, directory) }
+				new Certificate { FileName = SelfSignedCertificates.WritePfx(signing, directory, "p"), Password = "p", Use = "Signature" },
+				new Certificate { FileName = SelfSignedCertificates.WritePfx(encryption, directory, "p"), Password = "p", Use = "Encryption" },
+				new Certificate { FileName = SelfSignedCertificates.WriteCer(publicOnly, directory) }
 			]
 		};
 		var partner = new PartnerIdentityProviderConfiguration
 		{
 			Name = "https://idp.example.com",
-			LocalCertificates = [new Certificate { FileName = TestCertificates.WritePfx(encryption, directory, "q"), Password = "q" }]
+			LocalCertificates = [new Certificate { FileName = SelfSignedCertificates.WritePfx(encryption, directory, "q"), Password = "q" }]
 		};
 
 		var signatureCertificates = await certificateManager.GetLocalServiceProviderSignatureCertificatesAsync(local, null);
@@ -226,11 +226,11 @@ public class CertificateTests
 	[Fact]
 	public async Task ValidatorRefusesCertificatesOutsideTheirValidityUnlessTheCheckIsOff()
 	{
-		using var expired = TestCertificates.Create("CN=expired", DateTimeOffset.UtcNow.AddYears(-2), DateTimeOffset.UtcNow.AddYears(-1));
-		using var notYetValid = TestCertificates.Create("CN=future", DateTimeOffset.UtcNow.AddYears(1), DateTimeOffset.UtcNow.AddYears(2));
-		using var valid = TestCertificates.Create();
+		using var expired = SelfSignedCertificates.Create("CN=expired", DateTimeOffset.UtcNow.AddYears(-2), DateTimeOffset.UtcNow.AddYears(-1));
+		using var notYetValid = SelfSignedCertificates.Create("CN=future", DateTimeOffset.UtcNow.AddYears(1), DateTimeOffset.UtcNow.AddYears(2));
+		using var valid = SelfSignedCertificates.Create();
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var validators = serviceProvider.GetRequiredService<CertificateValidators>();
 
 		Assert.False(validators.Validate(expired));
@@ -238,10 +238,10 @@ public class CertificateTests
 		Assert.True(validators.Validate(valid));
 
 		// An invalid partner certificate is dropped rather than used.
-		var partner = new PartnerIdentityProviderConfiguration { Name = "idp", PartnerCertificates = [new Certificate { String = TestCertificates.Base64(expired) }] };
+		var partner = new PartnerIdentityProviderConfiguration { Name = "idp", PartnerCertificates = [new Certificate { String = SelfSignedCertificates.Base64(expired) }] };
 		Assert.Empty(await serviceProvider.GetRequiredService<ICertificateManager>().GetPartnerIdentityProviderSignatureCertificatesAsync(partner));
 
-		using var lenientServiceProvider = HostServices.Build(configureServices: services => services.Configure<CertificateValidationOptions>(o => o.EnableNotAfterCheck = false));
+		using var lenientServiceProvider = JoinedServices.Build(configureServices: services => services.Configure<CertificateValidationOptions>(o => o.EnableNotAfterCheck = false));
 		Assert.True(lenientServiceProvider.GetRequiredService<CertificateValidators>().Validate(expired));
 		Assert.False(lenientServiceProvider.GetRequiredService<CertificateValidators>().Validate(notYetValid));
 	}
@@ -258,7 +258,7 @@ public class CertificateTests
 		using var leaf = new CertificateRequest("CN=leaf", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
 			.Create(issuer, DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddMonths(1), [1, 2, 3, 4]);
 
-		using var serviceProvider = HostServices.Build(configureServices: services => services.Configure<CertificateValidationOptions>(o =>
+		using var serviceProvider = JoinedServices.Build(configureServices: services => services.Configure<CertificateValidationOptions>(o =>
 		{
 			o.EnableChainCheck = true;
 			o.RevocationMode = X509RevocationMode.NoCheck;
@@ -268,7 +268,7 @@ public class CertificateTests
 		Assert.False(validators.Validate(leaf));
 		Assert.True(validators.Validate(issuer));
 
-		using var defaultServiceProvider = HostServices.Build();
+		using var defaultServiceProvider = JoinedServices.Build();
 		Assert.True(defaultServiceProvider.GetRequiredService<CertificateValidators>().Validate(leaf));
 	}
 
@@ -276,7 +276,7 @@ public class CertificateTests
 	public async Task StoreCertificatesAreFoundByThumbprintSerialNumberOrSubject()
 	{
 		var subjectName = "CN=store-" + Guid.NewGuid().ToString("N");
-		using var certificate = TestCertificates.Create(subjectName);
+		using var certificate = SelfSignedCertificates.Create(subjectName);
 		using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 
 		store.Open(OpenFlags.ReadWrite);
@@ -284,7 +284,7 @@ public class CertificateTests
 
 		try
 		{
-			using var serviceProvider = HostServices.Build();
+			using var serviceProvider = JoinedServices.Build();
 			var certificateManager = serviceProvider.GetRequiredService<ICertificateManager>();
 
 			// Thumbprints and serial numbers are often copied with spaces between the bytes.
@@ -320,10 +320,10 @@ public class CertificateTests
 	[Fact]
 	public async Task CachedLoaderServesAFileAgainAfterItIsGone()
 	{
-		using var certificate = TestCertificates.Create();
-		var fileName = TestCertificates.WritePfx(certificate, TestCertificates.NewDirectory(), "secret");
+		using var certificate = SelfSignedCertificates.Create();
+		var fileName = SelfSignedCertificates.WritePfx(certificate, SelfSignedCertificates.NewDirectory(), "secret");
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
 		using var first = await serviceProvider.GetRequiredService<ICertificateLoader>().LoadCertificateFromFileAsync(fileName, "secret");
 		File.Delete(fileName);
@@ -340,10 +340,10 @@ public class CertificateTests
 	[Fact]
 	public async Task LoaderReadsPemStringsAndConfigurationKeysAndRefusesBadInput()
 	{
-		using var certificate = TestCertificates.Create();
-		var pem = "-----BEGIN CERTIFICATE-----\n" + TestCertificates.Base64(certificate) + "\n-----END CERTIFICATE-----\n";
+		using var certificate = SelfSignedCertificates.Create();
+		var pem = "-----BEGIN CERTIFICATE-----\n" + SelfSignedCertificates.Base64(certificate) + "\n-----END CERTIFICATE-----\n";
 
-		using var serviceProvider = HostServices.Build(settings: new Dictionary<string, string?> { ["Certificates:Idp"] = pem });
+		using var serviceProvider = JoinedServices.Build(settings: new Dictionary<string, string?> { ["Certificates:Idp"] = pem });
 		var loader = serviceProvider.GetRequiredService<ICertificateLoader>();
 
 		Assert.Equal(certificate.Thumbprint, (await loader.LoadCertificateFromStringAsync(pem))!.Thumbprint);
@@ -352,7 +352,7 @@ public class CertificateTests
 		await Assert.ThrowsAsync<SamlCertificateException>(() => loader.LoadCertificateFromKeyAsync("Certificates:Missing"));
 		await Assert.ThrowsAsync<SamlCertificateException>(() => loader.LoadCertificateFromStringAsync("not a certificate"));
 
-		var fileName = TestCertificates.WritePfx(certificate, TestCertificates.NewDirectory(), "right");
+		var fileName = SelfSignedCertificates.WritePfx(certificate, SelfSignedCertificates.NewDirectory(), "right");
 		await Assert.ThrowsAsync<SamlCertificateException>(() => loader.LoadCertificateFromFileAsync(fileName, "wrong"));
 	}
 }

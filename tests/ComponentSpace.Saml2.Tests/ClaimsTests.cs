@@ -31,7 +31,7 @@ public class ClaimsTests
 	[Fact]
 	public void ClaimFactoryMapsBetweenSamlAttributesAndClaims()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var claimFactory = serviceProvider.GetRequiredService<ISamlClaimFactory>();
 
 		var attributes = Attributes();

@@ -15,7 +15,7 @@ namespace ComponentSpace.Saml2.Tests;
 
 public class MetadataTests
 {
-	private static readonly X509Certificate2 certificate = TestCertificates.Create("CN=idp.example.com");
+	private static readonly X509Certificate2 certificate = SelfSignedCertificates.Create("CN=idp.example.com");
 
 	private static string IdpSsoDescriptor(string keyDescriptors, string services) =>
 		"<md:IDPSSODescriptor xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\" xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" " +
@@ -23,7 +23,7 @@ public class MetadataTests
 
 	private static string KeyDescriptor(X509Certificate2 x509Certificate, string? use) =>
 		"<md:KeyDescriptor" + (use == null ? "" : " use=\"" + use + "\"") + "><ds:KeyInfo><ds:X509Data><ds:X509Certificate>" +
-		TestCertificates.Base64(x509Certificate) + "</ds:X509Certificate></ds:X509Data></ds:KeyInfo></md:KeyDescriptor>";
+		SelfSignedCertificates.Base64(x509Certificate) + "</ds:X509Certificate></ds:X509Data></ds:KeyInfo></md:KeyDescriptor>";
 
 	private static string Service(string name, string binding, string location) =>
 		"<md:" + name + " Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:" + binding + "\" Location=\"" + location + "\"/>";
@@ -53,11 +53,11 @@ public class MetadataTests
 	[Fact]
 	public async Task MetadataLoadImportAndExportEndAtTheLicenceCheck()
 	{
-		var directory = TestCertificates.NewDirectory();
+		var directory = SelfSignedCertificates.NewDirectory();
 		var metadataFileName = WriteEntityDescriptor(directory);
-		var certificateFileName = TestCertificates.WritePfx(certificate, directory, "password");
+		var certificateFileName = SelfSignedCertificates.WritePfx(certificate, directory, "password");
 
-		using var serviceProvider = HostServices.Build(samlConfigurations => samlConfigurations.Configurations =
+		using var serviceProvider = JoinedServices.Build(samlConfigurations => samlConfigurations.Configurations =
 		[
 			new SamlConfiguration
 			{
@@ -82,9 +82,9 @@ public class MetadataTests
 	[Fact]
 	public async Task MissingFilesAndCertificatesFailBeforeTheLicenceCheck()
 	{
-		var directory = TestCertificates.NewDirectory();
+		var directory = SelfSignedCertificates.NewDirectory();
 
-		using var serviceProvider = HostServices.Build(samlConfigurations => samlConfigurations.Configurations =
+		using var serviceProvider = JoinedServices.Build(samlConfigurations => samlConfigurations.Configurations =
 		[
 			new SamlConfiguration
 			{
@@ -108,7 +108,7 @@ public class MetadataTests
 	[Fact]
 	public async Task MetadataUrlsAreFetchedFromThePartnerBeforeTheLicenceCheck()
 	{
-		var directory = TestCertificates.NewDirectory();
+		var directory = SelfSignedCertificates.NewDirectory();
 		var metadata = File.ReadAllText(WriteEntityDescriptor(directory));
 		var requests = 0;
 
@@ -120,7 +120,7 @@ public class MetadataTests
 			return context.Response.WriteAsync(metadata);
 		});
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var url = partner.Urls.First() + "/metadata";
 
 		var loadException = await Assert.ThrowsAsync<SamlException>(() => serviceProvider.GetRequiredService<IMetadataLoader>().LoadUrlAsync(url));
@@ -134,8 +134,8 @@ public class MetadataTests
 	[Fact]
 	public void ImporterPrefersRedirectThenPostAndSortsCertificatesByUse()
 	{
-		using var encryption = TestCertificates.Create("CN=encryption");
-		using var both = TestCertificates.Create("CN=both");
+		using var encryption = SelfSignedCertificates.Create("CN=encryption");
+		using var both = SelfSignedCertificates.Create("CN=both");
 
 		var idpSsoDescriptor = new IdpSsoDescriptor(Element(IdpSsoDescriptor(
 			KeyDescriptor(certificate, "signing") + KeyDescriptor(encryption, "encryption") + KeyDescriptor(both, null),
@@ -174,9 +174,9 @@ public class MetadataTests
 	[Fact]
 	public void ImportedCertificatesAreSavedToFilesTheCertificateLoaderReads()
 	{
-		var directory = TestCertificates.NewDirectory();
+		var directory = SelfSignedCertificates.NewDirectory();
 
-		using var serviceProvider = HostServices.Build(configureServices: services => services.Configure<CertificateFileImporterOptions>(options => options.DirectoryName = directory));
+		using var serviceProvider = JoinedServices.Build(configureServices: services => services.Configure<CertificateFileImporterOptions>(options => options.DirectoryName = directory));
 
 		var importedCertificate = serviceProvider.GetRequiredService<ICertificateImporter>().Import(certificate);
 
@@ -191,7 +191,7 @@ public class MetadataTests
 	[Fact]
 	public void ExportedDescriptorsReadBackAndCompare()
 	{
-		using var otherCertificate = TestCertificates.Create("CN=other");
+		using var otherCertificate = SelfSignedCertificates.Create("CN=other");
 
 		IdpSsoDescriptor Export(X509Certificate2 signatureCertificate, string singleSignOnServiceUrl)
 		{
@@ -213,12 +213,12 @@ public class MetadataTests
 		Assert.Equal([null, "signing"], exported.KeyDescriptors.Select(k => k.Use));
 		Assert.Equal(["urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect", "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST"], exported.SingleSignOnServices.Select(s => s.Binding));
 
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var comparer = serviceProvider.GetRequiredService<IMetadataComparer>();
 
 		Assert.Empty(comparer.CompareMetadata(exported, Export(otherCertificate, "https://idp.example.com/sso")));
 
-		var changes = comparer.CompareMetadata(exported, Export(TestCertificates.Create("CN=renewed"), "https://idp.example.com/sso2"));
+		var changes = comparer.CompareMetadata(exported, Export(SelfSignedCertificates.Create("CN=renewed"), "https://idp.example.com/sso2"));
 
 		Assert.Equal([MetadataChangeType.CertificateChanged, MetadataChangeType.EndpointLocationChanged, MetadataChangeType.EndpointLocationChanged], changes.Select(c => c.ChangeType).OrderBy(t => t));
 		Assert.Contains(changes, c => c.OldMetadata == "https://idp.example.com/sso" && c.NewMetadata == "https://idp.example.com/sso2");

@@ -28,7 +28,7 @@ public class SchemaValidationTests
 	[Fact]
 	public void SchemaValidatorAcceptsAValidMessageAndRefusesABrokenOne()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var schemaValidator = serviceProvider.GetRequiredService<ISamlSchemaValidator>();
 
 		Assert.True(schemaValidator.Validate(Element(AuthnRequest)), string.Join(Environment.NewLine, schemaValidator.Errors));
@@ -43,7 +43,7 @@ public class SchemaValidationTests
 	[Fact]
 	public void AssertionsMetadataAndEncryptedContentAreCheckedAgainstTheirSchemas()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var schemaValidator = serviceProvider.GetRequiredService<ISamlSchemaValidator>();
 
 		var response = Element(
@@ -72,7 +72,7 @@ public class SchemaValidationTests
 	[Fact]
 	public void ElementsOutsideTheSamlNamespacesAreRefusedAndTheOriginalIsLeftAsItIs()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var schemaValidator = serviceProvider.GetRequiredService<ISamlSchemaValidator>();
 
 		Assert.False(schemaValidator.Validate(Element("<html xmlns=\"http://www.w3.org/1999/xhtml\"/>")));

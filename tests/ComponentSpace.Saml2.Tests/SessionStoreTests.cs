@@ -24,7 +24,7 @@ public class SessionStoreTests
 
 	private static async Task<(string Cookie, string SessionID)> SaveInFirstRequestAsync(IServiceProvider serviceProvider)
 	{
-		var httpContext = HostServices.Request(serviceProvider);
+		var httpContext = JoinedServices.Request(serviceProvider);
 
 		using var scope = serviceProvider.CreateScope();
 		var ssoSessionStore = scope.ServiceProvider.GetRequiredService<ISsoSessionStore>();
@@ -32,7 +32,7 @@ public class SessionStoreTests
 		await ssoSessionStore.SaveAsync(new LoginState { PartnerName = "https://idp.example.com", SessionIndexes = { "s1", "s2" } });
 		await ssoSessionStore.SaveAsync(new LogoutState { RelayState = "/home" });
 
-		return (HostServices.ResponseCookies(httpContext), ssoSessionStore.SessionID);
+		return (JoinedServices.ResponseCookies(httpContext), ssoSessionStore.SessionID);
 	}
 
 	// C7: the distributed store (the default) and the cookie store keep the SSO session across requests through the session cookie.
@@ -41,7 +41,7 @@ public class SessionStoreTests
 	[InlineData(true)]
 	public async Task SsoSessionIsLoadedInTheNextRequestThroughTheCookie(bool cookieStore)
 	{
-		using var serviceProvider = HostServices.Build(configureServices: services =>
+		using var serviceProvider = JoinedServices.Build(configureServices: services =>
 		{
 			if (cookieStore)
 			{
@@ -52,7 +52,7 @@ public class SessionStoreTests
 
 		var (cookie, sessionID) = await SaveInFirstRequestAsync(serviceProvider);
 
-		HostServices.Request(serviceProvider, cookie: cookie);
+		JoinedServices.Request(serviceProvider, cookie: cookie);
 		using var scope = serviceProvider.CreateScope();
 		var ssoSessionStore = scope.ServiceProvider.GetRequiredService<ISsoSessionStore>();
 
@@ -68,7 +68,7 @@ public class SessionStoreTests
 	[Fact]
 	public async Task AspNetSessionStoreKeepsTheSsoSessionInTheSession()
 	{
-		using var serviceProvider = HostServices.Build(configureServices: services =>
+		using var serviceProvider = JoinedServices.Build(configureServices: services =>
 		{
 			services.AddSession();
 			services.AddScoped<ISsoSessionStore, AspNetSsoSessionStore>();
@@ -78,7 +78,7 @@ public class SessionStoreTests
 
 		ISsoSessionStore RequestWithSession(ISession session)
 		{
-			HostServices.Request(serviceProvider).Features.Set<ISessionFeature>(new SessionFeature { Session = session });
+			JoinedServices.Request(serviceProvider).Features.Set<ISessionFeature>(new SessionFeature { Session = session });
 
 			return serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 		}
@@ -102,30 +102,30 @@ public class SessionStoreTests
 	[Fact]
 	public async Task RemovingOneStateKeepsTheOthersAndANewVisitorGetsANewSession()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 
 		var (cookie, sessionID) = await SaveInFirstRequestAsync(serviceProvider);
 
-		HostServices.Request(serviceProvider, cookie: cookie);
+		JoinedServices.Request(serviceProvider, cookie: cookie);
 		var ssoSessionStore = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 		await ssoSessionStore.RemoveAsync<LoginState>();
 
 		Assert.Null(await ssoSessionStore.LoadAsync<LoginState>());
 		Assert.Equal("/home", (await ssoSessionStore.LoadAsync<LogoutState>()).RelayState);
 
-		var newVisitor = HostServices.Request(serviceProvider);
+		var newVisitor = JoinedServices.Request(serviceProvider);
 		var newStore = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 
 		Assert.Null(await newStore.LoadAsync<LogoutState>());
 		Assert.NotEqual(sessionID, newStore.SessionID);
-		Assert.Contains("saml-session=", HostServices.ResponseCookies(newVisitor));
+		Assert.Contains("saml-session=", JoinedServices.ResponseCookies(newVisitor));
 		Assert.Contains("httponly", newVisitor.Response.Headers.SetCookie.ToString());
 	}
 
 	[Fact]
 	public async Task CookieStoreRefusesATamperedCookieAndRemovesStateFromTheCookie()
 	{
-		using var serviceProvider = HostServices.Build(configureServices: services =>
+		using var serviceProvider = JoinedServices.Build(configureServices: services =>
 		{
 			services.AddDataProtection();
 			services.AddScoped<ISsoSessionStore, CookieSsoSessionStore>();
@@ -133,17 +133,17 @@ public class SessionStoreTests
 
 		var (cookie, _) = await SaveInFirstRequestAsync(serviceProvider);
 
-		var httpContext = HostServices.Request(serviceProvider, cookie: cookie);
+		var httpContext = JoinedServices.Request(serviceProvider, cookie: cookie);
 		var ssoSessionStore = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 		await ssoSessionStore.RemoveAsync<LoginState>();
 
-		HostServices.Request(serviceProvider, cookie: HostServices.ResponseCookies(httpContext));
+		JoinedServices.Request(serviceProvider, cookie: JoinedServices.ResponseCookies(httpContext));
 		var afterRemoval = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 		Assert.Null(await afterRemoval.LoadAsync<LoginState>());
 		Assert.Equal("/home", (await afterRemoval.LoadAsync<LogoutState>()).RelayState);
 
 		var value = cookie.Substring(cookie.IndexOf('=') + 1);
-		HostServices.Request(serviceProvider, cookie: "saml-session=" + value.Substring(0, value.Length - 8) + "AAAAAAAA");
+		JoinedServices.Request(serviceProvider, cookie: "saml-session=" + value.Substring(0, value.Length - 8) + "AAAAAAAA");
 		var tampered = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
 		await Assert.ThrowsAnyAsync<CryptographicException>(() => tampered.LoadAsync<LoginState>());
 	}

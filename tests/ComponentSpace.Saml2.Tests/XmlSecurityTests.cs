@@ -13,7 +13,7 @@ namespace ComponentSpace.Saml2.Tests;
 
 public class XmlSecurityTests
 {
-	private static readonly X509Certificate2 certificate = TestCertificates.Create("CN=encryption");
+	private static readonly X509Certificate2 certificate = SelfSignedCertificates.Create("CN=encryption");
 
 	internal const string Assertion =
 		"<saml:Assertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_a1\" Version=\"2.0\" IssueInstant=\"2026-01-01T00:00:00Z\">" +
@@ -34,7 +34,7 @@ public class XmlSecurityTests
 	[Fact]
 	public void XmlSignatureEndsAtTheLicenceCheck()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var unsignedElement = Element(Assertion);
 
 		Assert.False(unsignedElement.IsSigned());
@@ -48,14 +48,14 @@ public class XmlSecurityTests
 	[Fact]
 	public void XmlEncryptionEncryptsForTheCertificateAndDecryptsWithItsPrivateKey()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
 
 		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES256Url, certificate);
 
 		Assert.Equal("EncryptedData", encryptedElement.LocalName);
 		Assert.DoesNotContain("alice", encryptedElement.OuterXml);
-		Assert.Contains(TestCertificates.Base64(certificate), encryptedElement.OuterXml);
+		Assert.Contains(SelfSignedCertificates.Base64(certificate), encryptedElement.OuterXml);
 
 		var decryptedElement = xmlEncryption.Decrypt(encryptedElement, null!, certificate.GetRSAPrivateKey()!);
 
@@ -69,7 +69,7 @@ public class XmlSecurityTests
 	[InlineData("http://www.w3.org/2009/xmlenc11#rsa-oaep", "http://www.w3.org/2009/xmlenc11#aes128-gcm", null, null)]
 	public void EachKeyAndDataEncryptionExtensionRoundTrips(string keyEncryptionAlgorithm, string dataEncryptionAlgorithm, string? digestMethod, string? maskGenerationFunction)
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
 
 		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, keyEncryptionAlgorithm, dataEncryptionAlgorithm, null, digestMethod, maskGenerationFunction);
@@ -83,7 +83,7 @@ public class XmlSecurityTests
 	[Fact]
 	public void EncryptedKeyBesideTheEncryptedDataIsFoundByReferenceOrTakenFirst()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
 		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url);
 
@@ -110,7 +110,7 @@ public class XmlSecurityTests
 	[Fact]
 	public void UnsupportedAlgorithmsMismatchedHashesAndWrongKeysAreRefused()
 	{
-		using var serviceProvider = HostServices.Build();
+		using var serviceProvider = JoinedServices.Build();
 		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
 		var publicKey = certificate.GetRSAPublicKey()!;
 
@@ -120,7 +120,7 @@ public class XmlSecurityTests
 		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), ECDsa.Create(), EncryptedXml.XmlEncRSA15Url, EncryptedXml.XmlEncAES128Url));
 
 		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), publicKey, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url);
-		using var otherCertificate = TestCertificates.Create("CN=other");
+		using var otherCertificate = SelfSignedCertificates.Create("CN=other");
 
 		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Decrypt(encryptedElement, null!, otherCertificate.GetRSAPrivateKey()!));
 	}
