@@ -102,6 +102,31 @@ public class BindingTests
 		await Assert.ThrowsAsync<SamlBindingException>(() => serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync());
 	}
 
+	[Fact]
+	public async Task HttpRedirectVerifiesTheQueryStringAsReceivedWhateverItsPercentEncoding()
+	{
+		using var serviceProvider = JoinedServices.Build();
+
+		string Encode(string value) => Regex.Replace(Uri.EscapeDataString(value), "%[0-9A-F]{2}", m => m.Value.ToLowerInvariant());
+
+		using var deflated = new MemoryStream();
+		using (var deflateStream = new System.IO.Compression.DeflateStream(deflated, System.IO.Compression.CompressionMode.Compress))
+		{
+			deflateStream.Write(System.Text.Encoding.UTF8.GetBytes(SchemaValidationTests.AuthnRequest));
+		}
+
+		// As another implementation may send it: lower-case escapes, spaces as %20.
+		var signedQuery = "SAMLRequest=" + Encode(Convert.ToBase64String(deflated.ToArray())) + "&RelayState=" + Encode("a b/c") +
+			"&SigAlg=" + Encode("http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
+		var signature = rsa.SignData(System.Text.Encoding.UTF8.GetBytes(signedQuery), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+
+		JoinedServices.Request(serviceProvider, queryString: "?" + signedQuery + "&Signature=" + Encode(Convert.ToBase64String(signature)));
+		var receiveResult = await serviceProvider.GetRequiredService<IHttpRedirectBinding>().ReceiveMessageAsync(rsa);
+
+		Assert.Equal(SchemaValidationTests.AuthnRequest, receiveResult.Message);
+		Assert.Equal("a b/c", receiveResult.RelayState);
+	}
+
 	// C11: HTTP-POST writes the auto-posting form, and the receiver reads the message from the posted form.
 	[Fact]
 	public async Task HttpPostSendsAFormWhosePostTheReceiverReads()
