@@ -2,7 +2,7 @@ namespace ComponentSpace.SAML2.Assertions
 {
 	/// <summary>
 	/// Interface for the conditions of an assertion
-	/// (AudienceRestriction and OneTimeUse).
+	/// (AudienceRestriction, OneTimeUse and ProxyRestriction).
 	/// </summary>
 	public interface ICondition
 	{

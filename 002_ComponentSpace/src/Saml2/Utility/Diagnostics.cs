@@ -20,7 +20,7 @@ namespace ComponentSpace.SAML2.Utility
 		/// <summary>
 		/// The name of the trace source.
 		/// </summary>
-		public const string TraceSourceName = "ComponentSpace.SAML2";
+		private const string traceSourceName = "ComponentSpace.SAML2";
 
 		/// <summary>
 		/// The text that replaces a redacted password.
@@ -32,10 +32,10 @@ namespace ComponentSpace.SAML2.Utility
 		/// </summary>
 		private static readonly Regex passwordAttribute = new Regex("(\\w*Password\\s*=\\s*)(\"[^\"]*\"|'[^']*')", RegexOptions.IgnoreCase);
 
-		private static readonly TraceSource traceSource = new TraceSource(TraceSourceName, SourceLevels.Off);
+		private static readonly TraceSource traceSource = new TraceSource(traceSourceName, SourceLevels.Off);
 
 		/// <summary>
-		/// Gets the trace source.
+		/// Gets the trace source, whose switch and listeners may also be set in code.
 		/// </summary>
 		public static TraceSource TraceSource
 		{
