@@ -51,6 +51,23 @@ public class ClaimsTests
 	}
 
 	[Fact]
+	public void ClaimsCarryTheTextOfReceivedAttributeValuesAndTheXmlOfElementValues()
+	{
+		using var serviceProvider = JoinedServices.Build();
+		var xmlDocument = new System.Xml.XmlDocument();
+
+		xmlDocument.LoadXml(
+			"<saml:Attribute xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" Name=\"department\">" +
+			"<saml:AttributeValue>R&amp;D &lt;EU&gt;</saml:AttributeValue>" +
+			"<saml:AttributeValue><x:team xmlns:x=\"urn:x\">a</x:team></saml:AttributeValue>" +
+			"</saml:Attribute>");
+
+		var claims = serviceProvider.GetRequiredService<ISamlClaimFactory>().CreateClaims("https://idp.example.com", "alice", [new SamlAttribute(xmlDocument.DocumentElement!)]);
+
+		Assert.Equal(["R&D <EU>", "<x:team xmlns:x=\"urn:x\">a</x:team>"], claims.Where(c => c.Type == "department").Select(c => c.Value));
+	}
+
+	[Fact]
 	public void ClearAndKeepAndRemoveRules()
 	{
 		var cleared = Apply("alice", Attributes(), SamlMappingRule.RuleNames.Clear);

@@ -190,7 +190,7 @@ namespace ComponentSpace.Saml2.Assertions
       {
         foreach (XmlNode xmlNode in Data)
         {
-          stringValue.Append(xmlNode.OuterXml);
+          stringValue.Append(xmlNode is XmlElement ? xmlNode.OuterXml : xmlNode.Value);
         }
       }
 
