@@ -212,7 +212,7 @@ public class CertificateTests
 			LocalCertificates = [new Certificate { FileName = SelfSignedCertificates.WritePfx(encryption, directory, "q"), Password = "q" }]
 		};
 
-		var signatureCertificates = await certificateManager.GetLocalServiceProviderSignatureCertificatesAsync(local, null);
+		var signatureCertificates = await certificateManager.GetLocalServiceProviderSignatureCertificatesAsync(local, null!);
 		var encryptionCertificates = await certificateManager.GetLocalServiceProviderEncryptionCertificatesAsync(local, partner);
 
 		// The certificate without a private key is left out; the partner's own local certificates come first.
@@ -220,7 +220,7 @@ public class CertificateTests
 		Assert.Equal([encryption.Thumbprint, encryption.Thumbprint], encryptionCertificates.Select(c => c.Thumbprint));
 
 		local.LocalCertificates[0].Use = "Sign";
-		await Assert.ThrowsAsync<SamlConfigurationException>(() => certificateManager.GetLocalServiceProviderSignatureCertificatesAsync(local, null));
+		await Assert.ThrowsAsync<SamlConfigurationException>(() => certificateManager.GetLocalServiceProviderSignatureCertificatesAsync(local, null!));
 	}
 
 	[Fact]

@@ -18,7 +18,7 @@ public class ClaimsTests
 
 	private static (string? UserID, IList<SamlAttribute> Attributes) Apply(string? userID, IList<SamlAttribute> attributes, string rule, string? name = null, string? value = null)
 	{
-		var mappingRule = new SamlMappingRule { Rule = rule, Name = name, Value = value };
+		var mappingRule = new SamlMappingRule { Rule = rule, Name = name!, Value = value! };
 
 		mappingRule.Apply(ref userID!, ref attributes);
 

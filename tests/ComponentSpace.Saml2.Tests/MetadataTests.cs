@@ -172,7 +172,7 @@ public class MetadataTests
 	}
 
 	[Fact]
-	public void ImportedCertificatesAreSavedToFilesTheCertificateLoaderReads()
+	public async Task ImportedCertificatesAreSavedToFilesTheCertificateLoaderReads()
 	{
 		var directory = SelfSignedCertificates.NewDirectory();
 
@@ -182,7 +182,7 @@ public class MetadataTests
 
 		Assert.StartsWith(Path.Combine(directory, certificate.Thumbprint + "-idp.example.com"), importedCertificate.FileName.Replace('/', Path.DirectorySeparatorChar));
 
-		var loadedCertificate = serviceProvider.GetRequiredService<ICertificateLoader>().LoadCertificateFromFileAsync(importedCertificate.FileName).Result;
+		var loadedCertificate = await serviceProvider.GetRequiredService<ICertificateLoader>().LoadCertificateFromFileAsync(importedCertificate.FileName);
 
 		Assert.Equal(certificate.Thumbprint, loadedCertificate!.Thumbprint);
 		Assert.False(loadedCertificate.HasPrivateKey);

@@ -72,7 +72,7 @@ public class XmlSecurityTests
 		using var serviceProvider = JoinedServices.Build();
 		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
 
-		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, keyEncryptionAlgorithm, dataEncryptionAlgorithm, null, digestMethod, maskGenerationFunction);
+		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, keyEncryptionAlgorithm, dataEncryptionAlgorithm, null!, digestMethod!, maskGenerationFunction!);
 
 		// The digest and mask generation function travel in the XML, so the decryption needs no settings.
 		Assert.Equal(digestMethod != null, encryptedElement.OuterXml.Contains("mgf1sha256"));
@@ -116,7 +116,7 @@ public class XmlSecurityTests
 
 		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, "urn:unknown", EncryptedXml.XmlEncAES128Url));
 		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, EncryptedXml.XmlEncRSA15Url, "urn:unknown"));
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, "http://www.w3.org/2009/xmlenc11#rsa-oaep", EncryptedXml.XmlEncAES128Url, null, EncryptedXml.XmlEncSHA256Url, null));
+		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, "http://www.w3.org/2009/xmlenc11#rsa-oaep", EncryptedXml.XmlEncAES128Url, null!, EncryptedXml.XmlEncSHA256Url, null!));
 		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), ECDsa.Create(), EncryptedXml.XmlEncRSA15Url, EncryptedXml.XmlEncAES128Url));
 
 		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), publicKey, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url);
@@ -140,7 +140,7 @@ public class XmlSecurityTests
 		reference.AddTransform(new XmlDsigExcC14NTransform());
 		signedXml.AddReference(reference);
 		signedXml.KeyInfo.AddClause(new KeyInfoX509Data(certificate));
-		signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
+		signedXml.SignedInfo!.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
 		signedXml.ComputeSignature();
 		assertion.AppendChild(response.OwnerDocument.ImportNode(signedXml.GetXml(), true));
 
