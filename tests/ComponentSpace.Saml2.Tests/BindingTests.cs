@@ -381,7 +381,7 @@ public class BindingTests
 		using var serviceProvider = JoinedServices.Build();
 		JoinedServices.Request(serviceProvider);
 
-		var receiveResult = await ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).SendIDReceiveResponseAsync(partner.Urls.First() + "/assertion?tenant=a", "_id 1&2");
+		var receiveResult = await ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).SendIDReceiveResponseAsync(partner.Urls.First() + "/assertion?tenantID=a", "_id 1&2");
 
 		Assert.Equal(XmlSecurityTests.Assertion.Replace("_a1", "_id 1&2"), receiveResult.Message);
 		Assert.Equal("urn:oasis:names:tc:SAML:2.0:bindings:URI", receiveResult.Binding);

@@ -55,7 +55,7 @@ namespace ComponentSpace.Saml2.Bindings
         /// <returns>The parameter if it is present; otherwise, null.</returns>
         public static string? GetParameterValue(string parameterString, string parameterName)
         {
-            var regex = new Regex("(?<=" + parameterName + "=)[^&]*");
+            var regex = new Regex("(?<=(?:^|[?&])" + parameterName + "=)[^&]*");
             Match match = regex.Match(parameterString);
 
             if (!match.Success)
