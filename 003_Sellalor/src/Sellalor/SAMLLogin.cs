@@ -4,6 +4,7 @@ using ComponentSpace.SAML2.Configuration;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Utility;
 using ComponentSpace.SAML2.Assertions;
+using ComponentSpace.SAML2.Data;
 using System.Web.Script.Serialization;
 
 // SAMLLogin usage library
@@ -22,6 +23,8 @@ namespace Sellalor
     {
       // Allow the requests outside the current web context
       SAML.HttpContext = new SAMLHttpContext();
+      // Keep the provider session in that context's session state, identified by its session ID
+      SAMLController.SSOSessionStore = new HttpSSOSessionStore();
       // Initialize the configuration
       samlConfiguration = new SAMLConfiguration();
     }
