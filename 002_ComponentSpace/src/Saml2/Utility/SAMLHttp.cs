@@ -196,10 +196,10 @@ namespace ComponentSpace.SAML2.Utility
 			// "Content-Length: 0\r\n".
 			serverVariables["ALL_RAW"] = string.Format("Content-Length: {0}\r\n", contentLength);
 
-			// The default empty query collection is replaced by the parameters parsed from the
-			// full absolute URL, including SAMLRequest or SAMLResponse, RelayState and any
+			// The default empty query collection is replaced by the URL-decoded parameters of the
+			// full absolute URL, as ASP.NET gives them, including SAMLRequest or SAMLResponse, RelayState and any
 			// signature parameters the redirect URL carries.
-			queryString = SAMLHTTP.ParseQueryString(url.AbsoluteUri, false);
+			queryString = SAMLHTTP.ParseQueryString(url.AbsoluteUri);
 		}
 
 		/// <summary>
@@ -480,6 +480,15 @@ namespace ComponentSpace.SAML2.Utility
 		}
 
 		/// <summary>
+		/// Gets/sets the content type.
+		/// </summary>
+		public override string ContentType
+		{
+			get { return contentType; }
+			set { contentType = value; }
+		}
+
+		/// <summary>
 		/// Gets the cookies.
 		/// </summary>
 		public override HttpCookieCollection Cookies
@@ -567,6 +576,7 @@ namespace ComponentSpace.SAML2.Utility
 		private HttpCookieCollection cookieCollection = new HttpCookieCollection();
 
 		private Stream outputStream;
+		private string contentType;
 		/// <summary>
 		/// Set only by Redirect.
 		/// </summary>
