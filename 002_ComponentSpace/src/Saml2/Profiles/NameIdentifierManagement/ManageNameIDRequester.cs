@@ -252,7 +252,7 @@ namespace ComponentSpace.SAML2.Profiles.NameIdentifierManagement
             {
                 // signed is only reported back; nothing in this method rejects an unsigned
                 // message, so the caller checks it. key is forwarded unchanged.
-                HTTPRedirectBinding.ReceiveRequest(httpRequest, out manageNameIDResponse, out relayState, out signed, key);
+                HTTPRedirectBinding.ReceiveResponse(httpRequest, out manageNameIDResponse, out relayState, out signed, key);
             }
             catch (SAMLException)
             {
@@ -282,7 +282,7 @@ namespace ComponentSpace.SAML2.Profiles.NameIdentifierManagement
             {
                 // Concrete HttpRequest overload; same out values and wrapping as the
                 // HttpRequestBase version.
-                HTTPRedirectBinding.ReceiveRequest(httpRequest, out manageNameIDResponse, out relayState, out signed, key);
+                HTTPRedirectBinding.ReceiveResponse(httpRequest, out manageNameIDResponse, out relayState, out signed, key);
             }
             catch (SAMLException)
             {
