@@ -71,6 +71,8 @@ internal sealed class RecordingIdentityProvider : ISamlIdentityProvider
 
 	public ISloResult? SloResult { get; set; }
 
+	public Exception? ReceiveFailure { get; set; }
+
 	public TestSsoStatus Status { get; } = new();
 
 	public ISamlIdentityProviderEvents? Events { get; set; }
@@ -82,7 +84,7 @@ internal sealed class RecordingIdentityProvider : ISamlIdentityProvider
 
 	public Task<IIdpSsoResult> ReceiveSsoAsync()
 	{
-		return Task.FromResult(SsoResult!);
+		return ReceiveFailure != null ? Task.FromException<IIdpSsoResult>(ReceiveFailure) : Task.FromResult(SsoResult!);
 	}
 
 	public Task SendSsoAsync(string? userID = null, IList<SamlAttribute>? attributes = null, string? authnContext = null, string? nameIDFormat = null, string? correlationID = null)
