@@ -160,6 +160,8 @@ internal sealed class RecordingServiceProvider : ISamlServiceProvider
 
 	public ISloResult? SloResult { get; set; }
 
+	public Exception? ReceiveFailure { get; set; }
+
 	public TestSsoStatus Status { get; } = new();
 
 	public ISamlServiceProviderEvents? Events { get; set; }
@@ -171,7 +173,7 @@ internal sealed class RecordingServiceProvider : ISamlServiceProvider
 
 	public Task<ISpSsoResult> ReceiveSsoAsync()
 	{
-		return Task.FromResult(SsoResult!);
+		return ReceiveFailure != null ? Task.FromException<ISpSsoResult>(ReceiveFailure) : Task.FromResult(SsoResult!);
 	}
 
 	public Task InitiateSloAsync(string? partnerName = null, string? logoutReason = null, string? relayState = null)
