@@ -197,8 +197,8 @@ namespace ComponentSpace.SAML2.Utility
 			serverVariables["ALL_RAW"] = string.Format("Content-Length: {0}\r\n", contentLength);
 
 			// The default empty query collection is replaced by the URL-decoded parameters of the
-			// full absolute URL, as ASP.NET gives them, including SAMLRequest or SAMLResponse, RelayState and any
-			// signature parameters the redirect URL carries.
+			// full absolute URL, as ASP.NET gives them, including SAMLRequest or SAMLResponse,
+			// RelayState and any signature parameters the redirect URL carries.
 			queryString = SAMLHTTP.ParseQueryString(url.AbsoluteUri);
 		}
 
