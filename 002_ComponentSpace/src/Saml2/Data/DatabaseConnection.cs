@@ -25,7 +25,8 @@ namespace ComponentSpace.SAML2.Data
                 { "System.Data.SqlServerCe.4.0", "@{0}" },
                 { "Oracle.DataAccess.Client", ":{0}" },
                 { "MySql.Data.MySqlClient", "@{0}" },
-                { "MySqlConnector", "@{0}" }
+                { "MySqlConnector", "@{0}" },
+                { "Npgsql", "@{0}" }
             };
 
         /// <summary> 
