@@ -26,7 +26,7 @@ namespace ComponentSpace.SAML2.Data
         {
 			lock (memoryCache)
 			{
-				bool exists = memoryCache.Remove(id) != null;
+				bool exists = memoryCache.Get(id) != null;
 				memoryCache.Set(id, id, new CacheItemPolicy() { AbsoluteExpiration = new DateTimeOffset(expirationDateTime) });
 
 				return !exists;
