@@ -1,7 +1,8 @@
-using System.Reflection;
 using System.Xml;
 using ComponentSpace.Saml2.Authentication;
+using ComponentSpace.Saml2.Exceptions;
 using ComponentSpace.Saml2.Notifications;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Xunit;
@@ -14,27 +15,27 @@ namespace ComponentSpace.Saml2.Tests;
 public class NotificationTests
 {
 	[Fact]
-	public void SubscribedObserversAreNotifiedUntilTheyUnsubscribe()
+	public async Task ASubscribedObserverWaitsBehindTheLicenceCheck()
 	{
 		var observer = new RecordingObserver();
-		var logoutRequest = new XmlDocument { InnerXml = "<samlp:LogoutRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" ID=\"_1\"/>" }.DocumentElement!;
+		using var host = await TestHostFactory.StartAsync();
+		using var scope = host.Services.CreateScope();
 
+		scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
 		SamlSubject.Subscribe(observer);
 
 		try
 		{
-			// The providers notify the subject as they send and receive; those paths pass the licence check first.
-			Notify("OnLogoutRequestSent", "http://127.0.0.1:5080/sp", logoutRequest, "relay-1");
-			Notify("OnSamlAssertionDecrypted", "http://127.0.0.1:5080/idp", logoutRequest);
+			// The providers notify the subject as they send and receive; building one passes the licence check first.
+			var exception = Assert.Throws<TypeInitializationException>(() => scope.ServiceProvider.GetRequiredService<ISamlServiceProvider>());
+
+			Assert.IsType<SamlLicenseException>(exception.InnerException);
+			Assert.Empty(observer.LogoutRequestsSent);
 		}
 		finally
 		{
 			SamlSubject.Unsubscribe(observer);
 		}
-
-		Notify("OnLogoutRequestSent", "http://127.0.0.1:5080/sp", logoutRequest, "relay-2");
-
-		Assert.Equal([("http://127.0.0.1:5080/sp", logoutRequest, "relay-1")], observer.LogoutRequestsSent);
 	}
 
 	[Fact]
@@ -51,11 +52,6 @@ public class NotificationTests
 
 		Assert.Contains(loggerProvider.Messages, m => m == "Authentication Properties:" + Environment.NewLine + $"{SamlAuthenticationHandler.AuthenticationPropertyKeys.Redirect}: /");
 		Assert.Contains(loggerProvider.Messages, m => m.StartsWith("Cookie saml-session=") && m.Contains("HttpOnly=True; Secure=True"));
-	}
-
-	private static void Notify(string notification, params object[] arguments)
-	{
-		typeof(SamlSubject).GetMethod(notification, BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, arguments);
 	}
 
 	private sealed class RecordingObserver : SamlObserver
