@@ -69,12 +69,17 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void S4_InitSLOReturnsEmptyWithoutAnSSOSession()
+        public void S4_InitSLOReturnsEmptyWithoutAnSSOSessionInTheSessionKeptSinceInitSSO()
         {
             SAMLLogin login = ConfiguredLogin();
             Record.Exception(() => login.InitSSO(TestData.IdentityProvider));
+            string sessionID = SAML.GetHttpSessionState().SessionID;
 
             Assert.Equal("", login.InitSLO(TestData.IdentityProvider));
+            // One SAMLLogin keeps its session from call to call; the next one starts its own.
+            Assert.Equal(sessionID, SAMLController.SSOSessionStore.SessionID);
+            new SAMLLogin();
+            Assert.NotEqual(sessionID, SAMLController.SSOSessionStore.SessionID);
         }
 
         [Fact]
