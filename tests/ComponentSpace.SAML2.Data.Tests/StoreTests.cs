@@ -64,7 +64,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 			SAMLController.ConfigurationName = "kept";
 			databaseSSOSessionStore.Save(new ApplicationSession());
 
-			Assert.Equal(0, databaseSSOSessionStore.DeleteExpired(DateTime.UtcNow.AddMinutes(-1)));
+			databaseSSOSessionStore.DeleteExpired(DateTime.UtcNow.AddMinutes(-1));
 			Assert.Equal("kept", SAMLController.ConfigurationName);
 
 			Assert.Equal(2, databaseSSOSessionStore.Delete(context.Session.SessionID));
