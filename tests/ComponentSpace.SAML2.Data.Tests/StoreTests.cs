@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Web;
 using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Utility;
@@ -97,6 +98,22 @@ namespace ComponentSpace.SAML2.Data.Tests
 
 				Assert.True(idCache.Add(expired, DateTime.UtcNow.AddMinutes(1)));
 				Assert.False(idCache.Add(current, DateTime.UtcNow.AddMinutes(1)));
+			}
+		}
+
+		[Fact]
+		public void DatabaseIDCacheDeletesExpiredIDsOnItsTimer()
+		{
+			using (DatabaseIDCache idCache = new DatabaseIDCache())
+			{
+				string expired = SAML.CreateID();
+				Assert.True(idCache.Add(expired, DateTime.UtcNow.AddSeconds(-1)));
+
+				idCache.StartDeletingExpired(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
+				Thread.Sleep(1000);
+				idCache.StopDeletingExpired();
+
+				Assert.True(idCache.Add(expired, DateTime.UtcNow.AddMinutes(1)));
 			}
 		}
 
