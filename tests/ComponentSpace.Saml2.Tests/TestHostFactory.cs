@@ -61,19 +61,71 @@ internal sealed class TestBrowser(IHost host)
 }
 
 /// <summary>
-/// An identity provider registered in place of the library's, recording the arguments each call receives by parameter name.
+/// What the recording providers share: the calls recorded by parameter name and the results they answer with.
 /// </summary>
-internal sealed class RecordingIdentityProvider : ISamlIdentityProvider
+internal abstract class RecordingProvider
 {
 	public ConcurrentQueue<(string Method, IDictionary<string, object?> Arguments)> Calls { get; } = new();
-
-	public IIdpSsoResult? SsoResult { get; set; }
 
 	public ISloResult? SloResult { get; set; }
 
 	public Exception? ReceiveFailure { get; set; }
 
 	public TestSsoStatus Status { get; } = new();
+
+	public Task<ISloResult> ReceiveSloAsync()
+	{
+		return Task.FromResult(SloResult!);
+	}
+
+	public Task SendSloAsync(string? errorMessage = null, string? correlationID = null)
+	{
+		return Record("SendSlo", new() { [nameof(errorMessage)] = errorMessage, [nameof(correlationID)] = correlationID });
+	}
+
+	public Task SetConfigurationNameAsync(string configurationName)
+	{
+		return Record("SetConfigurationName", new() { [nameof(configurationName)] = configurationName });
+	}
+
+	public Task<ISsoStatus> GetStatusAsync()
+	{
+		return Task.FromResult<ISsoStatus>(Status);
+	}
+
+	public Task<SamlMessageType> PeekMessageTypeAsync()
+	{
+		throw new NotSupportedException();
+	}
+
+	public Task ClearSessionAsync(string? partnerName = null)
+	{
+		return Record("ClearSession", new() { [nameof(partnerName)] = partnerName });
+	}
+
+	public Task ResolveArtifactAsync()
+	{
+		return Record("ResolveArtifact", new());
+	}
+
+	public IDictionary<string, object?> Single(string method)
+	{
+		return Assert.Single(Calls, c => c.Method == method).Arguments;
+	}
+
+	protected Task Record(string method, Dictionary<string, object?> arguments)
+	{
+		Calls.Enqueue((method, arguments));
+		return Task.CompletedTask;
+	}
+}
+
+/// <summary>
+/// An identity provider registered in place of the library's, recording the arguments each call receives by parameter name.
+/// </summary>
+internal sealed class RecordingIdentityProvider : RecordingProvider, ISamlIdentityProvider
+{
+	public IIdpSsoResult? SsoResult { get; set; }
 
 	public ISamlIdentityProviderEvents? Events { get; set; }
 
@@ -102,67 +154,14 @@ internal sealed class RecordingIdentityProvider : ISamlIdentityProvider
 		return Record("InitiateSlo", new() { [nameof(logoutReason)] = logoutReason, [nameof(relayState)] = relayState });
 	}
 
-	public Task<ISloResult> ReceiveSloAsync()
-	{
-		return Task.FromResult(SloResult!);
-	}
-
-	public Task SendSloAsync(string? errorMessage = null, string? correlationID = null)
-	{
-		return Record("SendSlo", new() { [nameof(errorMessage)] = errorMessage, [nameof(correlationID)] = correlationID });
-	}
-
-	public Task SetConfigurationNameAsync(string configurationName)
-	{
-		return Record("SetConfigurationName", new() { [nameof(configurationName)] = configurationName });
-	}
-
-	public Task<ISsoStatus> GetStatusAsync()
-	{
-		return Task.FromResult<ISsoStatus>(Status);
-	}
-
-	public Task<SamlMessageType> PeekMessageTypeAsync()
-	{
-		throw new NotSupportedException();
-	}
-
-	public Task ClearSessionAsync(string? partnerName = null)
-	{
-		return Record("ClearSession", new() { [nameof(partnerName)] = partnerName });
-	}
-
-	public Task ResolveArtifactAsync()
-	{
-		return Record("ResolveArtifact", new());
-	}
-
-	public IDictionary<string, object?> Single(string method)
-	{
-		return Assert.Single(Calls, c => c.Method == method).Arguments;
-	}
-
-	private Task Record(string method, Dictionary<string, object?> arguments)
-	{
-		Calls.Enqueue((method, arguments));
-		return Task.CompletedTask;
-	}
 }
 
 /// <summary>
 /// A service provider registered in place of the library's, recording the arguments each call receives by parameter name.
 /// </summary>
-internal sealed class RecordingServiceProvider : ISamlServiceProvider
+internal sealed class RecordingServiceProvider : RecordingProvider, ISamlServiceProvider
 {
-	public ConcurrentQueue<(string Method, IDictionary<string, object?> Arguments)> Calls { get; } = new();
-
 	public ISpSsoResult? SsoResult { get; set; }
-
-	public ISloResult? SloResult { get; set; }
-
-	public Exception? ReceiveFailure { get; set; }
-
-	public TestSsoStatus Status { get; } = new();
 
 	public ISamlServiceProviderEvents? Events { get; set; }
 
@@ -181,51 +180,6 @@ internal sealed class RecordingServiceProvider : ISamlServiceProvider
 		return Record("InitiateSlo", new() { [nameof(partnerName)] = partnerName, [nameof(logoutReason)] = logoutReason, [nameof(relayState)] = relayState });
 	}
 
-	public Task<ISloResult> ReceiveSloAsync()
-	{
-		return Task.FromResult(SloResult!);
-	}
-
-	public Task SendSloAsync(string? errorMessage = null, string? correlationID = null)
-	{
-		return Record("SendSlo", new() { [nameof(errorMessage)] = errorMessage, [nameof(correlationID)] = correlationID });
-	}
-
-	public Task SetConfigurationNameAsync(string configurationName)
-	{
-		return Record("SetConfigurationName", new() { [nameof(configurationName)] = configurationName });
-	}
-
-	public Task<ISsoStatus> GetStatusAsync()
-	{
-		return Task.FromResult<ISsoStatus>(Status);
-	}
-
-	public Task<SamlMessageType> PeekMessageTypeAsync()
-	{
-		throw new NotSupportedException();
-	}
-
-	public Task ClearSessionAsync(string? partnerName = null)
-	{
-		return Record("ClearSession", new() { [nameof(partnerName)] = partnerName });
-	}
-
-	public Task ResolveArtifactAsync()
-	{
-		return Record("ResolveArtifact", new());
-	}
-
-	public IDictionary<string, object?> Single(string method)
-	{
-		return Assert.Single(Calls, c => c.Method == method).Arguments;
-	}
-
-	private Task Record(string method, Dictionary<string, object?> arguments)
-	{
-		Calls.Enqueue((method, arguments));
-		return Task.CompletedTask;
-	}
 }
 
 /// <summary>
