@@ -11,6 +11,7 @@ using ComponentSpace.SAML2.Profiles.RequestAssertionByIdentifier;
 using ComponentSpace.SAML2.Profiles.SingleLogout;
 using ComponentSpace.SAML2.Profiles.SSOBrowser;
 using ComponentSpace.SAML2.Utility;
+using ComponentSpace.SAML2.Tests;
 using Xunit;
 
 namespace ComponentSpace.SAML2.Bindings.Tests
@@ -18,7 +19,7 @@ namespace ComponentSpace.SAML2.Bindings.Tests
     /// <summary>
     /// Job F7: the profiles over the bindings, with raw SAML XML; the back-channel partner runs on 127.0.0.1.
     /// </summary>
-    public class ProfileJobTests
+    public class ProfileJobTests : ProcessSettingsRestored
     {
         [Fact]
         public void ArtifactResolution_ThePartnerResolvesTheArtifactToTheCachedMessage()

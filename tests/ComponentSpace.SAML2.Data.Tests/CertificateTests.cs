@@ -40,11 +40,10 @@ namespace ComponentSpace.SAML2.Data.Tests
 			Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromFile(TestData.CertificatePath("missing.cer"), null));
 			Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromString("not a certificate", null));
 			Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromKey("MissingCertificate"));
-			Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromStore(StoreLocation.CurrentUser, "My", X509FindType.FindByThumbprint, new string('0', 40)));
 		}
 
 		[Fact]
-		public void StoreFindsBySubjectNameWhenTheDistinguishedNameFindsNothingAndRefusesTwoMatches()
+		public void StoreFindsBySubjectNameWhenTheDistinguishedNameFindsNothingAndRefusesTwoMatchesOrNone()
 		{
 			X509Certificate2 idpCertificate = TestData.LoadCertificate("idp.cer");
 			X509Certificate2 spCertificate = TestData.LoadCertificate("sp.cer");
@@ -62,6 +61,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 				Assert.Equal(idpCertificate.Thumbprint, certificateLoader.LoadCertificateFromStore(StoreLocation.CurrentUser, "SAMLTests", X509FindType.FindBySubjectDistinguishedName, "idp.test").Thumbprint);
 				SAMLCertificateException exception = Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromStore(StoreLocation.CurrentUser, "SAMLTests", X509FindType.FindBySubjectName, ".test"));
 				Assert.StartsWith("Multiple", exception.Message);
+				Assert.Throws<SAMLCertificateException>(() => certificateLoader.LoadCertificateFromStore(StoreLocation.CurrentUser, "SAMLTests", X509FindType.FindByThumbprint, new string('0', 40)));
 			}
 			finally
 			{

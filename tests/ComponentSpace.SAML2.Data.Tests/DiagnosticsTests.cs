@@ -7,6 +7,7 @@ using ComponentSpace.SAML2.Configuration;
 using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Notifications;
 using ComponentSpace.SAML2.Utility;
+using ComponentSpace.SAML2.Tests;
 using Xunit;
 
 namespace ComponentSpace.SAML2.Data.Tests
@@ -14,7 +15,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 	/// <summary>
 	/// The rules of tracing through Diagnostics and the cyclic trace listener, and of the observers (F14).
 	/// </summary>
-	public class DiagnosticsTests
+	public class DiagnosticsTests : ProcessSettingsRestored
 	{
 		/// <summary>
 		/// Runs the action with verbose tracing on the given level into a text listener, and returns what was traced.

@@ -15,6 +15,7 @@ using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Metadata;
 using ComponentSpace.SAML2.Notifications;
 using ComponentSpace.SAML2.Utility;
+using ComponentSpace.SAML2.Tests;
 using Xunit;
 
 namespace ComponentSpace.SAML2.Data.Tests
@@ -22,7 +23,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 	/// <summary>
 	/// One test for each job: F10 metadata, F12 SSO session stores and ID caches, F13 certificates, F14 notifications and tracing.
 	/// </summary>
-	public class JobTests
+	public class JobTests : ProcessSettingsRestored
 	{
 		[Fact]
 		public void F10_MetadataIsParsedExportedAndImportedUpToTheLicenceCheck()

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Web;
 using ComponentSpace.SAML2.Exceptions;
 using ComponentSpace.SAML2.Utility;
+using ComponentSpace.SAML2.Tests;
 using Xunit;
 
 namespace ComponentSpace.SAML2.Data.Tests
@@ -10,7 +11,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 	/// <summary>
 	/// The rules of the SSO session stores, the ID caches and the session-ID delegates (F12).
 	/// </summary>
-	public class StoreTests
+	public class StoreTests : ProcessSettingsRestored
 	{
 		[Fact]
 		public void StoresKeepEachSessionApartAndNeedASessionID()

@@ -15,7 +15,7 @@ namespace ComponentSpace.SAML2.Tests
     /// <summary>
     /// Jobs F8, F9 and F11: messages and assertions, XML security and schema validation, and the helpers they rest on.
     /// </summary>
-    public class MessageTests
+    public class MessageTests : ProcessSettingsRestored
     {
         private static X509Certificate2 Certificate(string fileName)
         {

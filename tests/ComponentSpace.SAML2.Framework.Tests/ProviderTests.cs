@@ -15,7 +15,7 @@ namespace ComponentSpace.SAML2.Tests
     /// <summary>
     /// Jobs F1, F3, F4 and F5: configuration in code, the service and identity providers outside a web request.
     /// </summary>
-    public class ProviderTests
+    public class ProviderTests : ProcessSettingsRestored
     {
         private const string OtherIdentityProvider = "https://idp2.example.com";
 

@@ -12,7 +12,7 @@ namespace ComponentSpace.SAML2.Tests
     /// <summary>
     /// Jobs S1-S4: Sellalor's SAMLLogin as its COM host calls it, outside a web request.
     /// </summary>
-    public class SellalorTests
+    public class SellalorTests : ProcessSettingsRestored
     {
         private static SAMLLogin ConfiguredLogin()
         {
