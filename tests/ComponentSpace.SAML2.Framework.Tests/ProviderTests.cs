@@ -198,6 +198,36 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
+        public void InAWebApplicationEachRequestSeesItsOwnContext()
+        {
+            // A new application domain, as a web application starts, whose first request is the first use of SAML.
+            AppDomain domain = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+
+            try
+            {
+                domain.DoCallBack(TwoWebRequests);
+                Assert.Equal("/first /second", domain.GetData("paths"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void TwoWebRequests()
+        {
+            List<string> paths = new List<string>();
+
+            foreach (string url in new[] { "http://web.test/first", "http://web.test/second" })
+            {
+                HttpContext.Current = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new System.IO.StringWriter()));
+                paths.Add(SAML.GetHttpContext().Request.Url.AbsolutePath);
+            }
+
+            AppDomain.CurrentDomain.SetData("paths", string.Join(" ", paths));
+        }
+
+        [Fact]
         public void AFreshContextStartsAFreshSessionWhileOneContextKeepsItsStateFromCallToCall()
         {
             TestData.NewContext();

@@ -2,8 +2,8 @@
  * Central static point for SAML 2.0 names and text conversions. It holds the namespace URIs, the
  * prefixes and the case-exact attribute and element names, and it turns identifiers, date/times,
  * booleans and XML text into the forms the protocol uses. Two settings are static and shared by
- * every caller: the HTTP context, captured once when the type is first used and replaceable
- * through its property, and the millisecond flag, read on every date/time formatting call. The
+ * every caller: the HTTP context set through its property, which outside a web request stands in
+ * for the current request's, and the millisecond flag, read on every date/time formatting call. The
  * parsing methods turn any failure into a SAMLSerializationException that carries the offending
  * text, and XML text is loaded through XmlHelper.LoadDocument, so DTDs are refused.
  */
@@ -297,18 +297,6 @@ namespace ComponentSpace.SAML2
 			// Set here so formatted date/times carry milliseconds unless a caller turns the
 			// MillisecondPrecision property off.
 			millisecondPrecision = true;
-
-			// Runs once per application domain. The field keeps whatever context was current at
-			// first use until the HttpContext property assigns another; any exception while
-			// reading it is swallowed, leaving the field null.
-			try
-			{
-				// Null when the type is first touched outside a web request.
-				httpContext = System.Web.HttpContext.Current != null ? new HttpContextWrapper(System.Web.HttpContext.Current) : null;
-			}
-			catch (Exception)
-			{
-			}
 		}
 
 		/// <summary>
