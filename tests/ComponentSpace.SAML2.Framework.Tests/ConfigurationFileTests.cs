@@ -91,6 +91,22 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
+        public void OneConfigurationIsSavedWithoutItsWrapperOnlyWhileTheWrappersSettingsAreAtTheirDefaults()
+        {
+            SAMLConfigurations configurations = new SAMLConfigurations();
+            configurations.AddConfiguration(new SAMLConfiguration { LocalServiceProviderConfiguration = new LocalServiceProviderConfiguration { Name = "https://sp.example.com" } });
+            string defaultsFileName = Path.Combine(folder, "defaults.config");
+            string fileName = Path.Combine(folder, "unvalidated.config");
+
+            SAMLConfigurationFile.Save(configurations, defaultsFileName);
+            Assert.Contains("<SAMLConfiguration xmlns=\"urn:componentspace:SAML:2.0:configuration\"", File.ReadAllText(defaultsFileName));
+
+            configurations.ValidateMessagesAgainstSchema = false;
+            SAMLConfigurationFile.Save(configurations, fileName);
+            Assert.False(SAMLConfigurationFile.Load(fileName).ValidateMessagesAgainstSchema);
+        }
+
+        [Fact]
         public void ASchemaInvalidFileIsRefused()
         {
             // An attribute the configuration doesn't know, and a provider without its Name.

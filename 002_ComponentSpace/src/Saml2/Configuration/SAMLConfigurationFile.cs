@@ -304,7 +304,7 @@ namespace ComponentSpace.SAML2.Configuration
 
 				if (samlConfigurations.Configurations.Count == 1 &&
 				    samlConfigurations.ReloadOnConfigurationChange &&
-				    !samlConfigurations.ValidateMessagesAgainstSchema)
+				    samlConfigurations.ValidateMessagesAgainstSchema)
 				{
 					xmlElement = samlConfigurations.Configurations[0].ToXml(xmlDocument);
 				}
