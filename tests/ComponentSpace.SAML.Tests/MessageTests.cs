@@ -147,11 +147,15 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void Slip3_FindSearchesOnlyInsideTheGivenElement()
+        public void Slip3_FindSearchesTheGivenElementAndItsDescendantsOnly()
         {
             XmlElement root = TestData.Load("<root><samlp:Response " + TestData.ProtocolNamespaces + "/><saml:Assertion " + TestData.AssertionNamespaces + " AssertionID=\"_a1\"/></root>");
 
             Assert.Empty(Assertion.Find((XmlElement)root.FirstChild));
+
+            // The assertion itself is found, and its signature test ends at the licence check.
+            TypeInitializationException exception = Assert.Throws<TypeInitializationException>(() => Assertion.Find((XmlElement)root.LastChild));
+            Assert.IsType<SAMLLicenseException>(exception.InnerException);
         }
 
         private static XmlElement AppendToNewDocument(Func<XmlDocument, XmlElement> toXml)

@@ -32,7 +32,7 @@ namespace ComponentSpace.SAML.Assertions
         }
 
         private const string samlAssertionXPath =
-            ".//*[" +
+            "descendant-or-self::*[" +
             "local-name(.) = 'Assertion' and " +         // Element name of SAML assertion
             "namespace-uri(.) = '" + SAML.NamespaceURI + "']";  // Namespace of the SAML assertion
 
