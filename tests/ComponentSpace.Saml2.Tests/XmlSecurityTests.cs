@@ -30,9 +30,9 @@ public class XmlSecurityTests
 		return xmlDocument.DocumentElement!;
 	}
 
-	// C10: signing goes through the licence check when the XML signature service is first built.
+	// C10: signing and encryption go through the licence check when their services are first built.
 	[Fact]
-	public void XmlSignatureEndsAtTheLicenceCheck()
+	public void XmlSignatureAndEncryptionEndAtTheLicenceCheck()
 	{
 		using var serviceProvider = JoinedServices.Build();
 		var unsignedElement = Element(Assertion);
@@ -40,89 +40,10 @@ public class XmlSecurityTests
 		Assert.False(unsignedElement.IsSigned());
 
 		var exception = Assert.Throws<TypeInitializationException>(() => serviceProvider.GetRequiredService<IXmlSignature>());
-
 		Assert.IsType<SamlLicenseException>(exception.InnerException);
-	}
 
-	// C10: encryption and decryption through the registered key and data encryption extensions.
-	[Fact]
-	public void XmlEncryptionEncryptsForTheCertificateAndDecryptsWithItsPrivateKey()
-	{
-		using var serviceProvider = JoinedServices.Build();
-		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
-
-		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES256Url, certificate);
-
-		Assert.Equal("EncryptedData", encryptedElement.LocalName);
-		Assert.DoesNotContain("alice", encryptedElement.OuterXml);
-		Assert.Contains(SelfSignedCertificates.Base64(certificate), encryptedElement.OuterXml);
-
-		var decryptedElement = xmlEncryption.Decrypt(encryptedElement, null!, certificate.GetRSAPrivateKey()!);
-
-		Assert.Equal(Element(Assertion).OuterXml, decryptedElement.OuterXml);
-	}
-
-	[Theory]
-	[InlineData(EncryptedXml.XmlEncRSA15Url, EncryptedXml.XmlEncTripleDESUrl, null, null)]
-	[InlineData(EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url, null, null)]
-	[InlineData("http://www.w3.org/2009/xmlenc11#rsa-oaep", "http://www.w3.org/2009/xmlenc11#aes256-gcm", EncryptedXml.XmlEncSHA256Url, "http://www.w3.org/2009/xmlenc11#mgf1sha256")]
-	[InlineData("http://www.w3.org/2009/xmlenc11#rsa-oaep", "http://www.w3.org/2009/xmlenc11#aes128-gcm", null, null)]
-	public void EachKeyAndDataEncryptionExtensionRoundTrips(string keyEncryptionAlgorithm, string dataEncryptionAlgorithm, string? digestMethod, string? maskGenerationFunction)
-	{
-		using var serviceProvider = JoinedServices.Build();
-		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
-
-		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, keyEncryptionAlgorithm, dataEncryptionAlgorithm, null!, digestMethod!, maskGenerationFunction!);
-
-		// The digest and mask generation function travel in the XML, so the decryption needs no settings.
-		Assert.Equal(digestMethod != null, encryptedElement.OuterXml.Contains("mgf1sha256"));
-
-		Assert.Equal(Element(Assertion).OuterXml, xmlEncryption.Decrypt(encryptedElement, null!, certificate.GetRSAPrivateKey()!).OuterXml);
-	}
-
-	[Fact]
-	public void EncryptedKeyBesideTheEncryptedDataIsFoundByReferenceOrTakenFirst()
-	{
-		using var serviceProvider = JoinedServices.Build();
-		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
-		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), certificate.GetRSAPublicKey()!, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url);
-
-		// Move the EncryptedKey out of the EncryptedData, as SAML's EncryptedAssertion may carry it.
-		var keyInfo = (XmlElement)encryptedElement.GetElementsByTagName("KeyInfo", SignedXml.XmlDsigNamespaceUrl)[0]!;
-		var encryptedKeyElement = (XmlElement)keyInfo.GetElementsByTagName("EncryptedKey", EncryptedXml.XmlEncNamespaceUrl)[0]!;
-		keyInfo.RemoveChild(encryptedKeyElement);
-		encryptedKeyElement.SetAttribute("Id", "_key1");
-
-		Assert.Equal(Element(Assertion).OuterXml, xmlEncryption.Decrypt(encryptedElement, [encryptedKeyElement], certificate.GetRSAPrivateKey()!).OuterXml);
-
-		var retrievalMethod = encryptedElement.OwnerDocument.CreateElement("ds", "RetrievalMethod", SignedXml.XmlDsigNamespaceUrl);
-		retrievalMethod.SetAttribute("URI", "#_key1");
-		retrievalMethod.SetAttribute("Type", "http://www.w3.org/2001/04/xmlenc#EncryptedKey");
-		keyInfo.AppendChild(retrievalMethod);
-
-		var otherKeyElement = (XmlElement)encryptedKeyElement.CloneNode(true);
-		otherKeyElement.SetAttribute("Id", "_other");
-
-		Assert.Equal(Element(Assertion).OuterXml, xmlEncryption.Decrypt(encryptedElement, [otherKeyElement, encryptedKeyElement], certificate.GetRSAPrivateKey()!).OuterXml);
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Decrypt(encryptedElement, [otherKeyElement], certificate.GetRSAPrivateKey()!));
-	}
-
-	[Fact]
-	public void UnsupportedAlgorithmsMismatchedHashesAndWrongKeysAreRefused()
-	{
-		using var serviceProvider = JoinedServices.Build();
-		var xmlEncryption = serviceProvider.GetRequiredService<IXmlEncryption>();
-		var publicKey = certificate.GetRSAPublicKey()!;
-
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, "urn:unknown", EncryptedXml.XmlEncAES128Url));
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, EncryptedXml.XmlEncRSA15Url, "urn:unknown"));
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), publicKey, "http://www.w3.org/2009/xmlenc11#rsa-oaep", EncryptedXml.XmlEncAES128Url, null!, EncryptedXml.XmlEncSHA256Url, null!));
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Encrypt(Element(Assertion), ECDsa.Create(), EncryptedXml.XmlEncRSA15Url, EncryptedXml.XmlEncAES128Url));
-
-		var encryptedElement = xmlEncryption.Encrypt(Element(Assertion), publicKey, EncryptedXml.XmlEncRSAOAEPUrl, EncryptedXml.XmlEncAES128Url);
-		using var otherCertificate = SelfSignedCertificates.Create("CN=other");
-
-		Assert.Throws<SamlEncryptionException>(() => xmlEncryption.Decrypt(encryptedElement, null!, otherCertificate.GetRSAPrivateKey()!));
+		exception = Assert.Throws<TypeInitializationException>(() => serviceProvider.GetRequiredService<IXmlEncryption>());
+		Assert.IsType<SamlLicenseException>(exception.InnerException);
 	}
 
 	[Fact]

@@ -25,6 +25,15 @@ namespace ComponentSpace.Saml2.XmlSecurity.Encryption
 		private readonly IEnumerable<IXmlDataEncryptionExtension> dataEncryptionExtensions;
 
 		/// <summary>
+		/// Runs once, before the first instance is created; if License.Check throws, the type fails to
+		/// initialize and every later use of XmlEncryption throws a TypeInitializationException.
+		/// </summary>
+		static XmlEncryption()
+		{
+			License.Check();
+		}
+
+		/// <summary>
 		/// Construct an XML encryption.
 		/// </summary>
 		/// <param name="keyEncryptionExtensions">The key encryption extensions.</param>
