@@ -189,7 +189,7 @@ public class BindingTests
 				serviceProvider.GetRequiredService<IHttpPostBinding>().IsValid() ? "P" : "",
 				serviceProvider.GetRequiredService<IHttpArtifactBinding>().IsValid() ? "A" : "",
 				serviceProvider.GetRequiredService<ISoapBinding>().IsValid() ? "S" : "",
-				ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).IsValid() ? "U" : "");
+				serviceProvider.GetRequiredService<IUriBinding>().IsValid() ? "U" : "");
 		}
 
 		JoinedServices.Request(serviceProvider, queryString: "?SAMLRequest=abc");
@@ -335,7 +335,7 @@ public class BindingTests
 
 		await using var serviceProviderHost = await LoopbackPartner.StartAsync(async context =>
 		{
-			var paosBinding = ActivatorUtilities.CreateInstance<PaosBinding>(context.RequestServices);
+			var paosBinding = context.RequestServices.GetRequiredService<IPaosBinding>();
 
 			Assert.True(paosBinding.IsValid());
 
@@ -351,7 +351,7 @@ public class BindingTests
 
 		using var serviceProvider = JoinedServices.Build();
 		JoinedServices.Request(serviceProvider);
-		IPaosBinding client = ActivatorUtilities.CreateInstance<PaosBinding>(serviceProvider);
+		var client = serviceProvider.GetRequiredService<IPaosBinding>();
 
 		var receiveResult = await client.ReceiveRequestAsync(serviceProviderHost.Urls.First() + "/ecp");
 		await client.SendResponseAsync(serviceProviderHost.Urls.First() + "/ecp", LogoutResponse);
@@ -361,7 +361,7 @@ public class BindingTests
 		Assert.Equal(LogoutResponse, receivedResponse);
 
 		JoinedServices.Request(serviceProvider);
-		Assert.False(ActivatorUtilities.CreateInstance<PaosBinding>(serviceProvider).IsValid());
+		Assert.False(serviceProvider.GetRequiredService<IPaosBinding>().IsValid());
 	}
 
 	// C11: URI: the requester sends an assertion ID and the partner answers with the assertion.
@@ -370,7 +370,7 @@ public class BindingTests
 	{
 		await using var partner = await LoopbackPartner.StartAsync(async context =>
 		{
-			IUriBinding uriBinding = ActivatorUtilities.CreateInstance<UriBinding>(context.RequestServices);
+			var uriBinding = context.RequestServices.GetRequiredService<IUriBinding>();
 
 			Assert.True(uriBinding.IsValid());
 			var id = (await uriBinding.ReceiveIDAsync()).Message;
@@ -381,7 +381,7 @@ public class BindingTests
 		using var serviceProvider = JoinedServices.Build();
 		JoinedServices.Request(serviceProvider);
 
-		var receiveResult = await ActivatorUtilities.CreateInstance<UriBinding>(serviceProvider).SendIDReceiveResponseAsync(partner.Urls.First() + "/assertion?tenantID=a", "_id 1&2");
+		var receiveResult = await serviceProvider.GetRequiredService<IUriBinding>().SendIDReceiveResponseAsync(partner.Urls.First() + "/assertion?tenantID=a", "_id 1&2");
 
 		Assert.Equal(XmlSecurityTests.Assertion.Replace("_a1", "_id 1&2"), receiveResult.Message);
 		Assert.Equal("urn:oasis:names:tc:SAML:2.0:bindings:URI", receiveResult.Binding);

@@ -4,9 +4,11 @@ using System;
 using ComponentSpace.Saml2;
 using ComponentSpace.Saml2.Bindings;
 using ComponentSpace.Saml2.Bindings.Artifact;
+using ComponentSpace.Saml2.Bindings.Paos;
 using ComponentSpace.Saml2.Bindings.Post;
 using ComponentSpace.Saml2.Bindings.Redirect;
 using ComponentSpace.Saml2.Bindings.Soap;
+using ComponentSpace.Saml2.Bindings.Uri;
 using ComponentSpace.Saml2.Cache;
 using ComponentSpace.Saml2.Certificates;
 using ComponentSpace.Saml2.Claims;
@@ -94,6 +96,12 @@ namespace Microsoft.Extensions.DependencyInjection
 
 			// SOAP binding.
             services.TryAddTransient<ISoapBinding, SoapBinding>();
+
+			// PAOS binding.
+            services.TryAddTransient<IPaosBinding, PaosBinding>();
+
+			// URI binding.
+            services.TryAddTransient<IUriBinding, UriBinding>();
 
 			// XML schema validation.
 			services.AddTransient<ISamlSchemaValidator, SamlSchemaValidator>();
