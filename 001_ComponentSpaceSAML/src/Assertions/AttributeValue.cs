@@ -95,7 +95,7 @@ namespace ComponentSpace.SAML.Assertions
         /// <returns>The attribute value as a string.</returns>
         public override string ToString()
         {
-            return attributeValue.ToString();           
+            return attributeValue == null ? string.Empty : attributeValue.ToString();           
         }
     }
 }
