@@ -884,8 +884,22 @@ namespace ComponentSpace.SAML2
 
 			if (!logoutResponse.IsSuccess())
 			{
-				// Although an error, carry on with the logout process.
-				Diagnostics.Verbose("The logout response status code indicates a failure but logout will continue.");
+				if (PartnerProviderConfiguration.DisableLogoutResponseStatusCheck)
+				{
+					// Although an error, carry on with the logout process.
+					Diagnostics.Verbose("The logout response status code indicates a failure but logout will continue.");
+				}
+				else
+				{
+					string message = string.Empty;
+
+					if (logoutResponse.Status != null)
+						message = logoutResponse.Status.ToString();
+
+					string exceptionMessage = string.Format("An error logout response status was received. {0}", message);
+
+					throw new SAMLErrorStatusException(exceptionMessage, logoutResponse.Status);
+				}
 			}
 		}
 
