@@ -101,8 +101,8 @@ namespace ComponentSpace.SAML2.Assertions
 			foreach (XmlAttribute xmlAttribute in xmlElement.Attributes)
 			{
 				// Ignore the xsi:type and xsi:nil attributes - c.f. derived attribute values.
-				if (xmlAttribute.LocalName != AttributeNames.Type &&
-					xmlAttribute.NamespaceURI != Namespaces.XSI)
+				if (!(xmlAttribute.NamespaceURI == Namespaces.XSI &&
+					(xmlAttribute.LocalName == AttributeNames.Type || xmlAttribute.LocalName == AttributeNames.Nil)))
 				{
 					// Keys are qualified names including any prefix, which ToXml passes back to
 					// SetAttribute unchanged.
