@@ -49,14 +49,14 @@ namespace ComponentSpace.SAML2.Assertions
 
         /// <summary>
         /// XmlElement.GetAttribute returns an empty string when the attribute is missing, so a
-        /// missing ID, an empty one and a whitespace-only one all end in the exception. Surrounding
-        /// whitespace is trimmed, so ID=" _a1 " yields "_a1".
+        /// missing ID, an empty one and a whitespace-only one all end in the exception. The ID is
+        /// returned as written, so ID=" _a1 " yields " _a1 ".
         /// </summary>
         private static string GetAssertionId(XmlElement xmlElement)
         {
-            string assertionId = xmlElement.GetAttribute("ID").Trim();
+            string assertionId = xmlElement.GetAttribute("ID");
 
-            if (String.IsNullOrEmpty(assertionId))
+            if (String.IsNullOrEmpty(assertionId.Trim()))
                 throw new SAMLSignatureException("The SAML assertion ID is missing.");
 
             return assertionId;

@@ -61,12 +61,12 @@ namespace ComponentSpace.SAML2.Protocols
 		{
 			// GetAttribute returns an empty string, not null, when the attribute is absent, so
 			// Trim never sees null. An ID made only of spaces trims to empty and is rejected
-			// below. The trimmed value is the one the signature's reference will point at.
-			string id = xmlElement.GetAttribute("ID").Trim();
+			// below. The ID as written is the one the signature's reference will point at.
+			string id = xmlElement.GetAttribute("ID");
 
 			// A missing, empty or all-whitespace ID throws here instead of producing a signature
 			// whose reference points at nothing.
-			if (string.IsNullOrEmpty(id))
+			if (string.IsNullOrEmpty(id.Trim()))
 				throw new SAMLSignatureException("The SAML message ID is missing.");
 
 			return id;
