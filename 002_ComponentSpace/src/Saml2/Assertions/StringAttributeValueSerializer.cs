@@ -1,4 +1,3 @@
-using System.Web;
 using System.Xml;
 
 namespace ComponentSpace.SAML2.Assertions
@@ -31,7 +30,7 @@ namespace ComponentSpace.SAML2.Assertions
 		/// <returns>The attribute string value.</returns>
 		public object Deserialize(XmlElement parentElement)
 		{
-			return HttpUtility.HtmlDecode(parentElement.InnerXml);
+			return parentElement.InnerText;
 		}
 	}
 }
