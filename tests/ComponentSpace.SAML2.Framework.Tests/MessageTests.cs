@@ -49,6 +49,11 @@ namespace ComponentSpace.SAML2.Tests
             Assert.Equal("urn:oasis:names:tc:SAML:2.0:status:Responder", parsedStatus.StatusCode.Code);
             Assert.Equal("no such user", parsedStatus.StatusMessage.Message);
 
+            // A parsed subject confirmation data writes the values set after parsing.
+            SubjectConfirmationData confirmationData = new SubjectConfirmationData(new SubjectConfirmationData { Recipient = "https://sp.example.com/old" }.ToXml(xmlDocument));
+            confirmationData.Recipient = "https://sp.example.com/ACS";
+            Assert.Equal("https://sp.example.com/ACS", confirmationData.ToXml(xmlDocument).GetAttribute("Recipient"));
+
             TestData.AssertLicenceRefused(Record.Exception(() => new SAMLAssertion()));
             TestData.AssertLicenceRefused(Record.Exception(() => new AuthnRequest()));
             TestData.AssertLicenceRefused(Record.Exception(() => new LogoutRequest()));

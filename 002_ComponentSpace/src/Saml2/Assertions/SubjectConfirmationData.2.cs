@@ -213,13 +213,20 @@ namespace ComponentSpace.SAML2.Assertions
 
 			if (attributes != null)
 				foreach (XmlAttribute xmlAttribute in attributes)
-					xmlElement.SetAttribute(xmlAttribute.Name, xmlAttribute.Value);
+					if (!IsKnownAttribute(xmlAttribute.Name))
+						xmlElement.SetAttribute(xmlAttribute.Name, xmlAttribute.Value);
 
 			if (data != null)
 				foreach (XmlNode xmlNode in data)
 					xmlElement.AppendChild(xmlElement.OwnerDocument.ImportNode(xmlNode, true));
 
 			return(xmlElement);
+		}
+
+		private static bool IsKnownAttribute(string name)
+		{
+			return name == "NotBefore" || name == "NotOnOrAfter" || name == "Recipient" ||
+				   name == "InResponseTo" || name == "Address";
 		}
 	}
 }
