@@ -125,6 +125,11 @@ namespace ComponentSpace.Saml2.Assertions
             {
                 foreach (var name in XmlAttributes.Keys)
                 {
+                    if (name == "NotBefore" || name == "NotOnOrAfter" || name == "Recipient" || name == "InResponseTo" || name == "Address")
+                    {
+                        continue;
+                    }
+
                     xmlElement.SetAttribute(name, XmlAttributes[name]);
                 }
             }
