@@ -108,6 +108,8 @@ namespace ComponentSpace.Saml2.Authentication
 		/// <returns>A task.</returns>
 		public virtual async Task SignOutAsync(AuthenticationProperties authenticationProperties)
 		{
+			authenticationProperties ??= new AuthenticationProperties();
+
 			var signOutScheme = Options.SignOutScheme ?? Options.SignInScheme;
 
 			Logger.LogDebug($"The SAML authentication handler is signing out the user from {signOutScheme}.");
