@@ -24,7 +24,9 @@ namespace ComponentSpace.Saml2.Bindings.Artifact
         {
             var bytes = Encoding.UTF8.GetBytes(identificationUrl);
 
-            return SHA1.Create().ComputeHash(bytes);
+            using var sha1 = SHA1.Create();
+
+            return sha1.ComputeHash(bytes);
         }
 
         /// <summary>
@@ -55,7 +57,16 @@ namespace ComponentSpace.Saml2.Bindings.Artifact
         /// </returns>
         public static bool IsValid(string artifact)
         {
-            byte[] bytes = Convert.FromBase64String(artifact);
+            byte[] bytes;
+
+            try
+            {
+                bytes = Convert.FromBase64String(artifact);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
 
             if (bytes.Length < ArtifactType4Length)
             {
