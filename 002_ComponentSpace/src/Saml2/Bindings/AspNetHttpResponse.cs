@@ -117,7 +117,7 @@ namespace ComponentSpace.Saml2.Bindings
                 case CookieOptions.SameSiteMode.Strict:
                     return Microsoft.AspNetCore.Http.SameSiteMode.Strict;
                 case CookieOptions.SameSiteMode.Unspecified:
-                    return Microsoft.AspNetCore.Http.SameSiteMode.None;
+                    return Microsoft.AspNetCore.Http.SameSiteMode.Unspecified;
                 default:
                     return Microsoft.AspNetCore.Http.SameSiteMode.None;
             }
