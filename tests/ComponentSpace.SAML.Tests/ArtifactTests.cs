@@ -47,6 +47,8 @@ namespace ComponentSpace.SAML.Tests
             Assert.Throws<SAMLSerializationException>(() => new BrowserArtifactProfile.ArtifactType1(Convert.ToBase64String(new byte[22])));
             Assert.Throws<SAMLSerializationException>(() => new BrowserArtifactProfile.ArtifactType2(Convert.ToBase64String(new byte[] { 0, 2, 1 })));
             Assert.Throws<SAMLSerializationException>(() => new BrowserArtifactProfile.ArtifactType1(new byte[19], handle));
+            Assert.False(BrowserArtifactProfile.ArtifactType1.IsValid("not an artifact"));
+            Assert.False(BrowserArtifactProfile.ArtifactType2.IsValid("not an artifact"));
         }
 
         [Fact]

@@ -144,6 +144,7 @@ namespace ComponentSpace.SAML2.Bindings.Tests
 
             Assert.False(HTTPArtifactType4.IsValid(Convert.ToBase64String(type1)));
             Assert.False(HTTPArtifactType4.IsValid(shortArtifact));
+            Assert.False(HTTPArtifactType4.IsValid("not an artifact"));
             Assert.Throws<SAMLBindingException>(() => new HTTPArtifactType4(Convert.ToBase64String(type1)));
             Assert.Throws<SAMLBindingException>(() => new HTTPArtifactType4(shortArtifact));
             Assert.Throws<SAMLBindingException>(() => new HTTPArtifactType4("not an artifact"));

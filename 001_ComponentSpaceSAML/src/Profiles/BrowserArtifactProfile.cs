@@ -61,9 +61,10 @@ namespace ComponentSpace.SAML.Profiles
 			// SHA-1 gives a 20-byte hash, which equals SourceIdLength, so the result can be passed
 			// straight to ArtifactType1; the same URL always yields the same ID.
 			byte[] source = Encoding.UTF8.GetBytes(identificationUrl);
-			SHA1 algorithm = SHA1.Create();
-
-			return algorithm.ComputeHash(source);
+			using (SHA1 algorithm = SHA1.Create())
+			{
+				return algorithm.ComputeHash(source);
+			}
 		}
 
 		public BrowserArtifactProfile()
@@ -95,11 +96,18 @@ namespace ComponentSpace.SAML.Profiles
 			/// <returns>True if valid.</returns>
 			public static bool IsValid(string artifact)
 			{
-				// Convert.FromBase64String throws FormatException on text that is not valid base
-				// 64, so this check throws rather than returning false for such input. The length
-				// must be exactly 42; for example, a 22-byte value fails here before the type code
-				// is checked.
-				byte[] artifactBytes = Convert.FromBase64String(artifact);
+				// Text that is not valid base 64 returns false. The length must be exactly 42; for
+				// example, a 22-byte value fails here before the type code is checked.
+				byte[] artifactBytes;
+
+				try
+				{
+					artifactBytes = Convert.FromBase64String(artifact);
+				}
+				catch (FormatException)
+				{
+					return false;
+				}
 
 				if (artifactBytes.Length != artifactLength)
 					return false;
@@ -244,7 +252,16 @@ namespace ComponentSpace.SAML.Profiles
 			{
 				// Only a lower bound of 22 bytes is enforced, since the source location may be any
 				// length, including zero.
-				byte[] artifactBytes = Convert.FromBase64String(artifact);
+				byte[] artifactBytes;
+
+				try
+				{
+					artifactBytes = Convert.FromBase64String(artifact);
+				}
+				catch (FormatException)
+				{
+					return false;
+				}
 
 				if (artifactBytes.Length < minimumArtifactLength)
 					return false;

@@ -56,7 +56,10 @@ namespace ComponentSpace.SAML2.Bindings
 
             // SHA-1 yields exactly 20 bytes, which matches SourceIDLength, so the result passes
             // the SourceID setter's check.
-            return SHA1.Create().ComputeHash(identificationURLBytes);
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                return sha1.ComputeHash(identificationURLBytes);
+            }
         }
 
         /// <summary>
@@ -87,9 +90,18 @@ namespace ComponentSpace.SAML2.Bindings
         public static bool IsValid(string artifact)
         {            
             // Applies the same acceptance rule as the string constructor, but returns false
-            // instead of throwing for the length and type checks. Text that is not base64 still
-            // throws FormatException from this decode.
-            byte[] artifactBytes = Convert.FromBase64String(artifact);
+            // instead of throwing for the length and type checks. Text that is not base64 also
+            // returns false.
+            byte[] artifactBytes;
+
+            try
+            {
+                artifactBytes = Convert.FromBase64String(artifact);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
 
             // Longer arrays pass, and bytes after the 44th are ignored. For example, 43 decoded
             // bytes return false, while 44 or 45 go on to the type check.
