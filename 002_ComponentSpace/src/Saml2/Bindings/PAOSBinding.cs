@@ -303,7 +303,9 @@ namespace ComponentSpace.SAML2.Bindings
 
                 // GetResponse waits for the server's reply but its body is never read. For
                 // HttpWebRequest, an error status raises WebException, which is wrapped below.
-                webRequest.GetResponse();
+                using (webRequest.GetResponse())
+                {
+                }
                 
                 Diagnostics.Verbose("Response sent over PAOS.");
             }
