@@ -389,7 +389,7 @@ namespace ComponentSpace.SAML2.Bindings
 				{
 					using (MemoryStream memoryStream2 = new MemoryStream(messageBytes))
 					{
-						DeflateStream deflateStream = new DeflateStream(memoryStream2, CompressionMode.Decompress);
+						using (DeflateStream deflateStream = new DeflateStream(memoryStream2, CompressionMode.Decompress))
 
 						while (true)
 						{
