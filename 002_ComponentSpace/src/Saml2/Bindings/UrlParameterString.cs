@@ -6,7 +6,7 @@ namespace ComponentSpace.Saml2.Bindings
     {
         public static string RemoveParameter(string url, string parameterName)
         {
-            var regex = new Regex(parameterName + "=[^&]*");
+            var regex = new Regex("(?<=^|[?&])" + parameterName + "=[^&]*");
 
             url = regex.Replace(url, "");
             url = url.Replace("&&", "&");
