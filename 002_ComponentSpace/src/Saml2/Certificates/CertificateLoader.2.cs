@@ -60,7 +60,7 @@ namespace ComponentSpace.SAML2.Certificates
       catch (Exception exception)
       {
         throw new SAMLCertificateException(
-          string.Format("The X.509 certificate could not be loaded from the string {0}.", certificateString), exception);
+          "The X.509 certificate could not be loaded from the string.", exception);
       }
 
       return x509Certificate;
