@@ -272,7 +272,7 @@ namespace ComponentSpace.Saml2.Certificates
         /// </returns>
         private string StripNonHexCharacters(string text)
         {
-            return Regex.Replace(text, "[^0-9,a-f]", "", RegexOptions.IgnoreCase);
+            return Regex.Replace(text, "[^0-9a-f]", "", RegexOptions.IgnoreCase);
         }
     }
 }
