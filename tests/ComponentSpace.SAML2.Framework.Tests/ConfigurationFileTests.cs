@@ -38,7 +38,8 @@ namespace ComponentSpace.SAML2.Tests
             "<LocalCertificates><Certificate FileName=\"sp.pfx\" Password=\"password\"/></LocalCertificates>" +
             "</ServiceProvider>" +
             "<PartnerIdentityProviders>" +
-            "<PartnerIdentityProvider Name=\"https://idp.example.com\" SingleSignOnServiceUrl=\"https://idp.example.com/SSO\" SignAuthnRequest=\"true\" ClockSkew=\"00:05:00\">" +
+            "<PartnerIdentityProvider Name=\"https://idp.example.com\" SingleSignOnServiceUrl=\"https://idp.example.com/SSO\" SignAuthnRequest=\"true\" ClockSkew=\"00:05:00\"" +
+            " SignatureMethod=\"http://www.w3.org/2001/04/xmldsig-more#ecdsa-sha256\" DigestMethod=\"http://www.w3.org/2001/04/xmlenc#sha256\">" +
             "<PartnerCertificates><Certificate FileName=\"idp.cer\" Use=\"Signature\"/></PartnerCertificates>" +
             "</PartnerIdentityProvider>" +
             "</PartnerIdentityProviders>" +
@@ -74,6 +75,7 @@ namespace ComponentSpace.SAML2.Tests
             SAMLConfigurations saved = SAMLConfigurationFile.Load(savedFileName);
             Assert.Equal(2, saved.Configurations.Count);
             Assert.True(saved.GetConfiguration("SP").GetPartnerIdentityProvider(null).SignAuthnRequest);
+            Assert.Equal("http://www.w3.org/2001/04/xmlenc#sha256", saved.GetConfiguration("SP").GetPartnerIdentityProvider(null).DigestMethod);
             Assert.Equal("https://sp.example.com/ACS", saved.GetConfiguration("IdP").GetPartnerServiceProvider("https://sp.example.com").AssertionConsumerServiceUrl);
         }
 

@@ -443,6 +443,10 @@ namespace ComponentSpace.SAML2.Configuration
 						if (digestMethod != "http://www.w3.org/2001/04/xmlenc#sha512")
 							xmlElement.SetAttribute("DigestMethod", digestMethod);
 						break;
+
+					default:
+						xmlElement.SetAttribute("DigestMethod", digestMethod);
+						break;
 				}
 			}
 
