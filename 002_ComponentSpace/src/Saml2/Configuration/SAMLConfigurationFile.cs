@@ -82,6 +82,8 @@ namespace ComponentSpace.SAML2.Configuration
 		/// <param name="fileName">The file name.</param>
 		private static void StartMonitoringConfigurationChanges(string fileName)
 		{
+			StopMonitoringConfigurationChanges();
+
 			configurationChangeMonitor = ConfigurationChangeMonitor.Create(Path.GetDirectoryName(fileName));
 
 			if (configurationChangeMonitor != null)
