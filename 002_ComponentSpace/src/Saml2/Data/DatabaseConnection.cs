@@ -17,7 +17,7 @@ namespace ComponentSpace.SAML2.Data
 		DbProviderFactory providerFactory;
 		DbConnection connection;
         private const string defaultParameterMarkerFormat = "@{0}";
-        private static string parameterMarkerFormat;
+        private string parameterMarkerFormat;
         private static IDictionary<string, string> parameterMarkerFormats =
             new Dictionary<string, string>
             {
