@@ -27,7 +27,14 @@ namespace ComponentSpace.SAML2.Data
 
         private void TimerCallback(object state)
         {
-            DeleteExpired();
+            try
+            {
+                DeleteExpired();
+            }
+            catch (Exception exception)
+            {
+                Diagnostics.Verbose(exception);
+            }
         }
 
         private bool Exists(string id)
@@ -275,7 +282,11 @@ namespace ComponentSpace.SAML2.Data
         /// </summary>
         public void StopDeletingExpired()
         {
-            Dispose();
+            if (timer != null)
+            {
+                timer.Dispose();
+                timer = null;
+            }
         }
 
         /// <summary>
