@@ -40,7 +40,13 @@ namespace ComponentSpace.SAML2.Exceptions
 		/// <param name="context">Contextual information about the source or destination.</param>
 		public SAMLErrorStatusException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			status = (Status)info.GetValue(typeof(Status).Name, typeof(Status));
+			foreach(SerializationEntry entry in info)
+			{
+				if(entry.Name == typeof(Status).Name)
+				{
+					status = (Status)info.GetValue(typeof(Status).Name, typeof(Status));
+				}
+			}
 		}
 
 		#region Public Properties
