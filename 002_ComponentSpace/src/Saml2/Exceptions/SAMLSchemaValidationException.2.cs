@@ -48,6 +48,20 @@ namespace ComponentSpace.SAML2.Exceptions
 		/// <param name="context">Contextual information about the source or destination.</param>
 		public SAMLSchemaValidationException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
+			warnings = (IList<XmlSchemaException>)info.GetValue("warnings", typeof(IList<XmlSchemaException>));
+			errors = (IList<XmlSchemaException>)info.GetValue("errors", typeof(IList<XmlSchemaException>));
+		}
+
+		/// <summary>
+		/// Sets the serialization information with the exception data.
+		/// </summary>
+		/// <param name="info">Object that holds the serialized object data.</param>
+		/// <param name="context">Contextual information about the source or destination.</param>
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("warnings", warnings, typeof(IList<XmlSchemaException>));
+			info.AddValue("errors", errors, typeof(IList<XmlSchemaException>));
 		}
 
 		#region Public Properties
