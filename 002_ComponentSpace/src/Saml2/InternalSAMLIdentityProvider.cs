@@ -507,6 +507,20 @@ namespace ComponentSpace.SAML2
 				}
 			}
 
+			// Extract the trusted identity providers from the scoping, if any.
+			if (authnRequest.Scoping != null && authnRequest.Scoping.IDPList != null)
+			{
+				foreach (IDPEntry idpEntry in authnRequest.Scoping.IDPList.IDPEntries)
+				{
+					SSOOptions.TrustedIdentityProvider trustedIdentityProvider = new SSOOptions.TrustedIdentityProvider();
+
+					trustedIdentityProvider.ProviderID = idpEntry.ProviderID;
+					trustedIdentityProvider.Name = idpEntry.Name;
+
+					ssoOptions.TrustedIdentityProviders.Add(trustedIdentityProvider);
+				}
+			}
+
 			// Extract the assertion consumer service index.
 			if (authnRequest.AssertionConsumerServiceIndex >= 0)
 				ssoOptions.AssertionConsumerServiceIndex = authnRequest.AssertionConsumerServiceIndex;
