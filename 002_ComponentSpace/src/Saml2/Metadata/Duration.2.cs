@@ -327,7 +327,7 @@ namespace ComponentSpace.SAML2.Metadata
 			// follows the 'P'.
 			if (seconds != 0 || (years == 0 && months == 0 && hours == 0))
 			{
-				stringBuilder.AppendFormat("{0}S", seconds);
+				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}S", seconds);
 			}
 
 			return stringBuilder.ToString();
