@@ -165,7 +165,7 @@ namespace ComponentSpace.Saml2.Metadata
 				duration.Append($"{Minutes}M");
 
 			if (Seconds != 0 || (Years == 0 && Months == 0 && Hours == 0))
-				duration.Append($"{Seconds}S");
+				duration.Append(Seconds.ToString(CultureInfo.InvariantCulture) + "S");
 
 			return duration.ToString();
 		}
