@@ -117,7 +117,7 @@ namespace ComponentSpace.Saml2.Metadata
 		/// <returns>The <see cref="EntityDescriptor"/> or null if no matching descriptor was found.</returns>
 		public EntityDescriptor GetEntityDescriptor(string entityID)
 		{
-			EntityDescriptor entityDescriptor = EntityDescriptors.SingleOrDefault(e => entityID == e.EntityID.Uri);
+			EntityDescriptor entityDescriptor = EntityDescriptors.FirstOrDefault(e => entityID == e.EntityID.Uri);
 
 			if (entityDescriptor != null)
 			{
