@@ -16,7 +16,12 @@ namespace ComponentSpace.Saml2.Notifications
         /// <param name="samlObserver">The SAML observer.</param>
         public static void Subscribe(ISamlObserver samlObserver)
         {
-            samlObservers.Add(samlObserver);
+            lock (samlObserversLock)
+            {
+                List<ISamlObserver> observers = new List<ISamlObserver>(samlObservers);
+                observers.Add(samlObserver);
+                samlObservers = observers;
+            }
         }
 
         /// <summary>
@@ -25,7 +30,12 @@ namespace ComponentSpace.Saml2.Notifications
         /// <param name="samlObserver">The SAML observer.</param>
         public static void Unsubscribe(ISamlObserver samlObserver)
         {
-            samlObservers.Remove(samlObserver);
+            lock (samlObserversLock)
+            {
+                List<ISamlObserver> observers = new List<ISamlObserver>(samlObservers);
+                observers.Remove(samlObserver);
+                samlObservers = observers;
+            }
         }
 
         #endregion
@@ -143,7 +153,9 @@ namespace ComponentSpace.Saml2.Notifications
 
         #region Private Data Members
 
-        private static IList<ISamlObserver> samlObservers = new List<ISamlObserver>();
+        private static volatile IList<ISamlObserver> samlObservers = new List<ISamlObserver>();
+
+        private static readonly object samlObserversLock = new object();
 
         #endregion
     }
