@@ -192,6 +192,9 @@ namespace ComponentSpace.SAML2.Profiles.IdPDiscovery
 
 			cookieValue = HttpUtility.UrlDecode(cookieValue);
 
+			if (String.IsNullOrEmpty(cookieValue))
+				return;
+
 			// After URL decoding, "+" becomes a space again. Splitting on spaces then yields one
 			// Base64 token per identifier, in the order they were written.
 			foreach (string idpIdentifier in cookieValue.Split(' '))
