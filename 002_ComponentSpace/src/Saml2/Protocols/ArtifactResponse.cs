@@ -75,7 +75,10 @@ namespace ComponentSpace.Saml2.Protocols
             base.ToXml(xmlElement);
 
             // Add the message extension.
-            xmlElement.AddChild(xmlDocument.ImportNode(SamlMessage, true));
+            if (SamlMessage != null)
+            {
+                xmlElement.AddChild(xmlDocument.ImportNode(SamlMessage, true));
+            }
 
             return xmlElement;
         }
