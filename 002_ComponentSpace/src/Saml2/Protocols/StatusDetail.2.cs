@@ -63,9 +63,9 @@ namespace ComponentSpace.SAML2.Protocols
 
 			if (details != null)
 			{
-				foreach (XmlElement childElement in details)
+				foreach (XmlNode childNode in details)
 				{
-					xmlElement.AppendChild(xmlDocument.ImportNode(childElement, true));
+					xmlElement.AppendChild(xmlDocument.ImportNode(childNode, true));
 				}
 			}
 
