@@ -184,6 +184,13 @@ public abstract class SamlProvider : ISamlProvider, IArtifactResolver
 	{
 		try
 		{
+			if (!HttpRedirectBinding.IsValid() && !HttpPostBinding.IsValid() && HttpArtifactBinding.IsValid())
+			{
+				logger.LogDebug("The message type cannot be determined without resolving the artifact.");
+
+				return SamlMessageType.Unknown;
+			}
+
 			var receiveResult = await ReceiveMessageAsync();
 
 			var messageElement = receiveResult.Message.CreateDocument().DocumentElement;
@@ -205,8 +212,9 @@ public abstract class SamlProvider : ISamlProvider, IArtifactResolver
 				return SamlMessageType.LogoutResponse;
 			}
 		}
-		catch (Exception)
+		catch (Exception exception)
 		{
+			logger.LogDebug(exception, "The SAML message type couldn't be determined.");
 		}
 
 		return SamlMessageType.Unknown;
