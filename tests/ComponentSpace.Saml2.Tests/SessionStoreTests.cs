@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using ComponentSpace.Saml2.Session;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
@@ -131,7 +130,7 @@ public class SessionStoreTests
 			services.AddScoped<ISsoSessionStore, CookieSsoSessionStore>();
 		});
 
-		var (cookie, _) = await SaveInFirstRequestAsync(serviceProvider);
+		var (cookie, sessionID) = await SaveInFirstRequestAsync(serviceProvider);
 
 		var httpContext = JoinedServices.Request(serviceProvider, cookie: cookie);
 		var ssoSessionStore = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
@@ -145,6 +144,7 @@ public class SessionStoreTests
 		var value = cookie.Substring(cookie.IndexOf('=') + 1);
 		JoinedServices.Request(serviceProvider, cookie: "saml-session=" + value.Substring(0, value.Length - 8) + "AAAAAAAA");
 		var tampered = serviceProvider.CreateScope().ServiceProvider.GetRequiredService<ISsoSessionStore>();
-		await Assert.ThrowsAnyAsync<CryptographicException>(() => tampered.LoadAsync<LoginState>());
+		Assert.Null(await tampered.LoadAsync<LoginState>());
+		Assert.NotEqual(sessionID, tampered.SessionID);
 	}
 }

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading.Tasks;
 
@@ -248,10 +249,18 @@ namespace ComponentSpace.Saml2.Session
 			{
 				if (request.Cookies.ContainsKey(cookieSsoSessionStoreOptions.CookieName))
 				{
-					cachedCookieValue = DecodeCookieValue<CookieValue>(request.Cookies[cookieSsoSessionStoreOptions.CookieName]);
-					logger.LogDebug($"The SSO session ID {cachedCookieValue.SessionID} has been retrieved from the {cookieSsoSessionStoreOptions.CookieName} cookie.");
+					try
+					{
+						cachedCookieValue = DecodeCookieValue<CookieValue>(request.Cookies[cookieSsoSessionStoreOptions.CookieName]);
+						logger.LogDebug($"The SSO session ID {cachedCookieValue.SessionID} has been retrieved from the {cookieSsoSessionStoreOptions.CookieName} cookie.");
+					}
+					catch (CryptographicException exception)
+					{
+						logger.LogWarning(exception, $"The {cookieSsoSessionStoreOptions.CookieName} cookie could not be decoded. A new SSO session will be created.");
+					}
 				}
-				else
+
+				if (cachedCookieValue == null)
 				{
 					// Create a new SSO session.
 					cachedCookieValue = new CookieValue()
