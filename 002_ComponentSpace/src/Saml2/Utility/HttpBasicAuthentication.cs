@@ -138,7 +138,7 @@ namespace ComponentSpace.SAML2.Utility
 
       if (!ParseHeader(header, out userName, out password))
       {
-        throw new SAMLProtocolException(string.Format("The HTTP authorization header \"{0}\" couldn't be parsed.", header));
+        throw new SAMLProtocolException("The HTTP authorization header couldn't be parsed.");
       }
     }
 
