@@ -245,7 +245,15 @@ namespace ComponentSpace.SAML2.Utility
 		{
 			for (int i = 0; i < text.Length; i++)
 			{
-				if (!IsValidXmlCharacter(text[i]))
+				int ch = text[i];
+
+				if (char.IsSurrogatePair(text, i))
+				{
+					ch = char.ConvertToUtf32(text, i);
+					i++;
+				}
+
+				if (!IsValidXmlCharacter(ch))
 				{
 					return false;
 				}
