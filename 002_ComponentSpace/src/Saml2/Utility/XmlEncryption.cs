@@ -46,16 +46,18 @@ namespace ComponentSpace.SAML2.Utility
 				encryptedKey.EncryptionMethod = keyEncryptionMethod;
 				encryptedKey.KeyInfo = keyInfo;
 
-				SymmetricAlgorithm symmetricDataEncryptionKey = CreateSymmetricKey(dataEncryptionMethod, null);
-				encryptedKey.CipherData.CipherValue = EncryptedXml.EncryptKey(symmetricDataEncryptionKey.Key, (RSA)keyEncryptingKey, keyEncryptionMethod.KeyAlgorithm == EncryptedXml.XmlEncRSAOAEPUrl);
+				using (SymmetricAlgorithm symmetricDataEncryptionKey = CreateSymmetricKey(dataEncryptionMethod, null))
+				{
+					encryptedKey.CipherData.CipherValue = EncryptedXml.EncryptKey(symmetricDataEncryptionKey.Key, (RSA)keyEncryptingKey, keyEncryptionMethod.KeyAlgorithm == EncryptedXml.XmlEncRSAOAEPUrl);
 
-				// Add the encrypted symmetric key to the encrypted data.
-				KeyInfoEncryptedKey keyInfoDataEncryptionKey = new KeyInfoEncryptedKey(encryptedKey);
-				encryptedData.KeyInfo.AddClause(keyInfoDataEncryptionKey);
+					// Add the encrypted symmetric key to the encrypted data.
+					KeyInfoEncryptedKey keyInfoDataEncryptionKey = new KeyInfoEncryptedKey(encryptedKey);
+					encryptedData.KeyInfo.AddClause(keyInfoDataEncryptionKey);
 
-				// Encrypt the XML.
-				EncryptedXml encryptedXml = new EncryptedXml();
-				encryptedData.CipherData.CipherValue = encryptedXml.EncryptData(plainTextElement, symmetricDataEncryptionKey, false);
+					// Encrypt the XML.
+					EncryptedXml encryptedXml = new EncryptedXml();
+					encryptedData.CipherData.CipherValue = encryptedXml.EncryptData(plainTextElement, symmetricDataEncryptionKey, false);
+				}
 
 				// Recreate the encrypted XML element.
 				XmlElement encryptedElement = encryptedData.GetXml();
@@ -165,12 +167,16 @@ namespace ComponentSpace.SAML2.Utility
 				if (Diagnostics.VerboseEnabled)
 					Diagnostics.Verbose("Data encryption method: " + dataEncryptionMethod.KeyAlgorithm);
 
-				SymmetricAlgorithm symmetricKey = CreateSymmetricKey(dataEncryptionMethod, key);
+				byte[] bytes;
 
-				// Decrypt the data using the symmetric key.
-				Diagnostics.Verbose("Decrypting the encrypted data using the symmetric key.");
-				EncryptedXml encryptedXml = new EncryptedXml();
-				byte[] bytes = encryptedXml.DecryptData(encryptedData, symmetricKey);
+				using (SymmetricAlgorithm symmetricKey = CreateSymmetricKey(dataEncryptionMethod, key))
+				{
+					// Decrypt the data using the symmetric key.
+					Diagnostics.Verbose("Decrypting the encrypted data using the symmetric key.");
+					EncryptedXml encryptedXml = new EncryptedXml();
+					bytes = encryptedXml.DecryptData(encryptedData, symmetricKey);
+				}
+
 				string decryptedXml = Encoding.UTF8.GetString(bytes);
 
 				if (Diagnostics.VerboseEnabled)
@@ -474,12 +480,12 @@ namespace ComponentSpace.SAML2.Utility
 		/// <summary>
 		/// The XPath expression for the key info element.
 		/// </summary>
-		private const string keyInfoXPath = ".//*[local-name(.) = '" + ElementNames.KeyInfo + "' and namespace-uri(.) = '" + NamespaceURIs.XmlEnc + "']";
+		private const string keyInfoXPath = ".//*[local-name(.) = '" + ElementNames.KeyInfo + "' and namespace-uri(.) = '" + SignedXml.XmlDsigNamespaceUrl + "']";
 
 		/// <summary>
 		/// The XPath expression for the X.509 certificate element.
 		/// </summary>
-		private const string x509CertificateXPath = ".//*[local-name(.) = '" + ElementNames.X509Certificate + "' and namespace-uri(.) = '" + NamespaceURIs.XmlEnc + "']";
+		private const string x509CertificateXPath = ".//*[local-name(.) = '" + ElementNames.X509Certificate + "' and namespace-uri(.) = '" + SignedXml.XmlDsigNamespaceUrl + "']";
 		#endregion
 	}
 }
