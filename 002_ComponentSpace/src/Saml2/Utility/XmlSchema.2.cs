@@ -116,7 +116,7 @@ namespace ComponentSpace.SAML2.Utility
 			/// <summary>The Gregorian year/month simple type.</summary>
 			public const string GregorianYearMonth = "gYearMonth";
 			/// <summary>The Gregorian month simple type.</summary>
-			public const string GregorianMonth = "gmonth";
+			public const string GregorianMonth = "gMonth";
 			/// <summary>The Gregorian month/day simple type.</summary>
 			public const string GregorianMonthDay = "gMonthDay";
 			/// <summary>The Gregorian day simple type.</summary>
