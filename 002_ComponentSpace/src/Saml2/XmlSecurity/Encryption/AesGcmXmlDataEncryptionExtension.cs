@@ -55,7 +55,7 @@ namespace ComponentSpace.Saml2.XmlSecurity.Encryption
         /// <returns>A new symmetric key.</returns>
         public byte[] CreateSymmetricKey(string dataEncryptionAlgorithm)
         {
-            var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
+            using var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
 
             return symmetricAlgorithm.Key;
         }

@@ -45,7 +45,7 @@ namespace ComponentSpace.Saml2.XmlSecurity.Encryption
         {
             // Reading Key on an instance whose key was never set generates a random key of the
             // configured size, e.g. 16 bytes for AES-128.
-            var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
+            using var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
 
             return symmetricAlgorithm.Key;
         }

@@ -38,7 +38,7 @@ namespace ComponentSpace.Saml2.XmlSecurity.Encryption
         public byte[] CreateSymmetricKey(string dataEncryptionAlgorithm)
         {
 			// No key was set, so reading Key generates a random 24-byte key.
-			var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
+			using var symmetricAlgorithm = CreateSymmetricAlgorithm(dataEncryptionAlgorithm);
 
 			return symmetricAlgorithm.Key;
 		}
