@@ -15,10 +15,10 @@ namespace ComponentSpace.SAML2.XmlSecurity.Encryption
 	static class XmlEncryption
 	{
 		const string keyInfoXPath = ".//*[local-name(.) = 'KeyInfo' and namespace-uri(.) = '" +
-			NamespaceURIs.XmlEnc + "']";
+			SignedXml.XmlDsigNamespaceUrl + "']";
 
 		const string x509CertificateXPath = ".//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = '" +
-			NamespaceURIs.XmlEnc + "']";
+			SignedXml.XmlDsigNamespaceUrl + "']";
 
 		static XmlEncryption()
 		{
