@@ -13,7 +13,7 @@ using SamlAttribute = ComponentSpace.SAML.Assertions.Attribute;
 namespace ComponentSpace.SAML.Tests
 {
     /// <summary>
-    /// One test per job L1-L10. The licence check refuses, so a job whose path passes it ends with SAMLLicenseException
+    /// One test per job. The licence check refuses, so a job whose path passes it ends with SAMLLicenseException
     /// (wrapped in TypeInitializationException where the check sits in a static constructor).
     /// </summary>
     public class JobTests
@@ -45,7 +45,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L1_BuildAndParseAssertion_EndsAtLicenceCheck()
+        public void BuildAndParseAssertion_EndsAtLicenceCheck()
         {
             XmlElement assertion = AssertionXml();
             Assert.Equal("Conditions", ((XmlElement)assertion.FirstChild).LocalName);
@@ -55,7 +55,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L2_FindAssertions_FindsOneAndEndsAtLicenceCheckOfTheSignatureTest()
+        public void FindAssertions_FindsOneAndEndsAtLicenceCheckOfTheSignatureTest()
         {
             XmlElement response = TestData.Load("<samlp:Response " + TestData.ProtocolNamespaces + "><saml:Assertion AssertionID=\"_a1\"/></samlp:Response>");
 
@@ -65,7 +65,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L3_AttributeStatementRoundTrip()
+        public void AttributeStatementRoundTrip()
         {
             AttributeStatement statement = new AttributeStatement();
             statement.Subject = new Subject(new NameIdentifier("alice", null), null);
@@ -81,7 +81,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L4_SignAndVerifyAssertion_EndsAtLicenceCheck()
+        public void SignAndVerifyAssertion_EndsAtLicenceCheck()
         {
             XmlElement assertion = AssertionXml();
 
@@ -90,7 +90,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L5_BuildAndParseRequest_QueriesSerializeThenRequestEndsAtLicenceCheck()
+        public void BuildAndParseRequest_QueriesSerializeThenRequestEndsAtLicenceCheck()
         {
             XmlDocument xmlDocument = new XmlDocument();
             XmlElement request = xmlDocument.CreateElement("samlp", "Request", SAML.Saml1ProtocolNamespaceURI);
@@ -105,7 +105,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L6_SignAndVerifyRequest_EndsAtLicenceCheck()
+        public void SignAndVerifyRequest_EndsAtLicenceCheck()
         {
             XmlElement request = TestData.Load("<samlp:Request " + TestData.ProtocolNamespaces + " RequestID=\"_r1\"/>");
 
@@ -113,7 +113,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L7_ResponseFromBase64_DecodesThenEndsAtLicenceCheck()
+        public void ResponseFromBase64_DecodesThenEndsAtLicenceCheck()
         {
             XmlDocument xmlDocument = new XmlDocument();
             XmlElement response = xmlDocument.CreateElement("samlp", "Response", SAML.Saml1ProtocolNamespaceURI);
@@ -126,7 +126,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L8_SignAndVerifyResponse_EndsAtLicenceCheck()
+        public void SignAndVerifyResponse_EndsAtLicenceCheck()
         {
             XmlElement response = TestData.Load("<samlp:Response " + TestData.ProtocolNamespaces + " ResponseID=\"_r1\"/>");
 
@@ -134,7 +134,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public async Task L9_SoapBindingSend_EndsAtLicenceCheckBeforeAnythingIsPosted()
+        public async Task SoapBindingSend_EndsAtLicenceCheckBeforeAnythingIsPosted()
         {
             TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
@@ -156,7 +156,7 @@ namespace ComponentSpace.SAML.Tests
         }
 
         [Fact]
-        public void L10_ArtifactType1_CarriesSourceIdAndHandleThroughAnAssertionArtifact()
+        public void ArtifactType1_CarriesSourceIdAndHandleThroughAnAssertionArtifact()
         {
             byte[] sourceId = BrowserArtifactProfile.CreateSourceId("https://idp.example.com");
             byte[] assertionHandle = BrowserArtifactProfile.CreateAssertionHandle();

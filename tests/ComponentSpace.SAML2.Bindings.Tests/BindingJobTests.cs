@@ -9,7 +9,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Bindings.Tests
 {
     /// <summary>
-    /// Job F6: each binding sends and receives raw SAML XML through SAMLHttpRequest/SAMLHttpResponse;
+    /// Each binding sends and receives raw SAML XML through SAMLHttpRequest/SAMLHttpResponse;
     /// SOAP, PAOS and URI talk to the partner on 127.0.0.1.
     /// </summary>
     public class BindingJobTests

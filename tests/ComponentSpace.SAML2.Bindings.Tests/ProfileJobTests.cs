@@ -17,7 +17,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Bindings.Tests
 {
     /// <summary>
-    /// Job F7: the profiles over the bindings, with raw SAML XML; the back-channel partner runs on 127.0.0.1.
+    /// The profiles over the bindings, with raw SAML XML; the back-channel partner runs on 127.0.0.1.
     /// </summary>
     public class ProfileJobTests : ProcessSettingsRestored
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Data.Tests
 {
 	/// <summary>
-	/// The rules of the certificate loader, the cached loader and the certificate manager (F13).
+	/// The rules of the certificate loader, the cached loader and the certificate manager.
 	/// </summary>
 	public class CertificateTests
 	{

@@ -13,7 +13,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Data.Tests
 {
 	/// <summary>
-	/// The rules of tracing through Diagnostics and the cyclic trace listener, and of the observers (F14).
+	/// The rules of tracing through Diagnostics and the cyclic trace listener, and of the observers.
 	/// </summary>
 	public class DiagnosticsTests : ProcessSettingsRestored
 	{

@@ -21,12 +21,12 @@ using Xunit;
 namespace ComponentSpace.SAML2.Data.Tests
 {
 	/// <summary>
-	/// One test for each job: F10 metadata, F12 SSO session stores and ID caches, F13 certificates, F14 notifications and tracing.
+	/// One test for each job: metadata, SSO session stores and ID caches, certificates, notifications and tracing.
 	/// </summary>
 	public class JobTests : ProcessSettingsRestored
 	{
 		[Fact]
-		public void F10_MetadataIsParsedExportedAndImportedUpToTheLicenceCheck()
+		public void MetadataIsParsedExportedAndImportedUpToTheLicenceCheck()
 		{
 			XmlElement metadata = TestData.ToElement(TestData.IdentityProviderMetadata());
 			SAMLConfiguration samlConfiguration = new SAMLConfiguration();
@@ -39,7 +39,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F12_InMemorySSOSessionStoreSavesLoadsAndExpires()
+		public void InMemorySSOSessionStoreSavesLoadsAndExpires()
 		{
 			TestData.NewContext();
 			SAMLController.SSOSessionStore = new InMemorySSOSessionStore { SlidingExpiration = TimeSpan.FromSeconds(1) };
@@ -52,7 +52,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F12_HttpSSOSessionStoreSavesLoadsAndEndsWithTheSession()
+		public void HttpSSOSessionStoreSavesLoadsAndEndsWithTheSession()
 		{
 			TestData.NewContext();
 			SAMLController.SSOSessionStore = new HttpSSOSessionStore();
@@ -65,7 +65,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F12_DatabaseSSOSessionStoreSavesLoadsAndExpires()
+		public void DatabaseSSOSessionStoreSavesLoadsAndExpires()
 		{
 			TestData.NewContext();
 			DatabaseSSOSessionStore databaseSSOSessionStore = new DatabaseSSOSessionStore();
@@ -80,7 +80,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F12_InMemoryIDCacheRefusesAReplayUntilTheIDExpires()
+		public void InMemoryIDCacheRefusesAReplayUntilTheIDExpires()
 		{
 			InMemoryIDCache idCache = new InMemoryIDCache();
 			string id = SAML.CreateID();
@@ -93,7 +93,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F12_DatabaseIDCacheRefusesAReplayUntilTheIDExpires()
+		public void DatabaseIDCacheRefusesAReplayUntilTheIDExpires()
 		{
 			using (DatabaseIDCache idCache = new DatabaseIDCache())
 			{
@@ -109,7 +109,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F13_CertificatesLoadFromFileStringKeyAndStoreAndAreCached()
+		public void CertificatesLoadFromFileStringKeyAndStoreAndAreCached()
 		{
 			X509Certificate2 idpCertificate = TestData.LoadCertificate("idp.cer");
 			X509Certificate2 spCertificate = TestData.LoadCertificate("sp.cer");
@@ -146,7 +146,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 		}
 
 		[Fact]
-		public void F14_ObserversReceiveTheEventsAndTracingWritesThroughDiagnostics()
+		public void ObserversReceiveTheEventsAndTracingWritesThroughDiagnostics()
 		{
 			string traceFolder = Path.Combine(Path.GetTempPath(), "saml-trace-" + Guid.NewGuid().ToString("N"));
 			RecordingObserver recordingObserver = new RecordingObserver();

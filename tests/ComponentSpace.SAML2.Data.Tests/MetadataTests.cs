@@ -12,7 +12,7 @@ namespace ComponentSpace.SAML2.Data.Tests
 {
 	/// <summary>
 	/// The rules of metadata: role descriptors parsed and written, the export's checks before the licence check,
-	/// certificate files written by the import (F10).
+	/// certificate files written by the import.
 	/// </summary>
 	public class MetadataTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Data.Tests
 {
 	/// <summary>
-	/// The rules of the SSO session stores, the ID caches and the session-ID delegates (F12).
+	/// The rules of the SSO session stores, the ID caches and the session-ID delegates.
 	/// </summary>
 	public class StoreTests : ProcessSettingsRestored
 	{

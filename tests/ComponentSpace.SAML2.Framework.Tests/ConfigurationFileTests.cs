@@ -7,7 +7,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Tests
 {
     /// <summary>
-    /// Job F2: the saml.config file, validated against the embedded configuration schema.
+    /// The saml.config file, validated against the embedded configuration schema.
     /// </summary>
     public class ConfigurationFileTests : IDisposable
     {
@@ -51,7 +51,7 @@ namespace ComponentSpace.SAML2.Tests
             "</SAMLConfigurations>";
 
         [Fact]
-        public void F2_LoadValidateAndSaveASAMLConfigFile()
+        public void LoadValidateAndSaveASAMLConfigFile()
         {
             string fileName = Write(Config);
 

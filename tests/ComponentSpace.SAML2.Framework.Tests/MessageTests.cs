@@ -13,7 +13,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Tests
 {
     /// <summary>
-    /// Jobs F8, F9 and F11: messages and assertions, XML security and schema validation, and the helpers they rest on.
+    /// Messages and assertions, XML security and schema validation, and the helpers they rest on.
     /// </summary>
     public class MessageTests : ProcessSettingsRestored
     {
@@ -23,7 +23,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F8_TheMessagesPartsBuildAndParseWhileTheMessagesAndAssertionsStopAtTheLicenceCheck()
+        public void TheMessagesPartsBuildAndParseWhileTheMessagesAndAssertionsStopAtTheLicenceCheck()
         {
             XmlDocument xmlDocument = new XmlDocument();
             Subject subject = new Subject(new NameID("alice", null, null, "urn:oasis:names:tc:SAML:1.1:nameid-format:emailAddress", null));
@@ -61,7 +61,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F9_SigningVerifyingEncryptingAndDecryptingStopAtTheLicenceCheck()
+        public void SigningVerifyingEncryptingAndDecryptingStopAtTheLicenceCheck()
         {
             X509Certificate2 certificate = Certificate("sp.pfx");
             XmlElement response = TestData.ToElement(TestData.ResponseXml());
@@ -84,7 +84,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F11_TheValidatorAcceptsValidSAMLAndRefusesBrokenOrForeignXml()
+        public void TheValidatorAcceptsValidSAMLAndRefusesBrokenOrForeignXml()
         {
             SAMLValidator validator = new SAMLValidator();
 

@@ -13,7 +13,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Tests
 {
     /// <summary>
-    /// Jobs F1, F3, F4 and F5: configuration in code, the service and identity providers outside a web request.
+    /// Configuration in code, the service and identity providers outside a web request.
     /// </summary>
     public class ProviderTests : ProcessSettingsRestored
     {
@@ -66,7 +66,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F1_ConfigurationsInCodeAreResolvedByNameForTheSessionsChosenConfiguration()
+        public void ConfigurationsInCodeAreResolvedByNameForTheSessionsChosenConfiguration()
         {
             TestData.NewContext();
             SAMLConfigurations configurations = new SAMLConfigurations();
@@ -90,7 +90,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F3_ServiceProviderStateQueriesThenSSOStopsAtTheLicenceCheckAndSLOFindsNoSession()
+        public void ServiceProviderStateQueriesThenSSOStopsAtTheLicenceCheckAndSLOFindsNoSession()
         {
             TestData.NewContext();
             SAMLController.Configuration = ServiceProviderConfiguration();
@@ -136,7 +136,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F4_IdentityProviderReceivesAnAuthnRequestUpToTheLicenceCheckAndRefusesToAnswerWhatWasNeverAsked()
+        public void IdentityProviderReceivesAnAuthnRequestUpToTheLicenceCheckAndRefusesToAnswerWhatWasNeverAsked()
         {
             TestData.NewContext();
             SAMLController.Configuration = IdentityProviderConfiguration();
@@ -172,7 +172,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void F5_AContextOutsideAWebRequestServesTheLibrarysRequestResponseAndSession()
+        public void AContextOutsideAWebRequestServesTheLibrarysRequestResponseAndSession()
         {
             SAMLHttpContext context = TestData.NewContext();
 

@@ -10,7 +10,7 @@ using Xunit;
 namespace ComponentSpace.SAML2.Tests
 {
     /// <summary>
-    /// Jobs S1-S4: Sellalor's SAMLLogin as its COM host calls it, outside a web request.
+    /// Sellalor's SAMLLogin as its COM host calls it, outside a web request.
     /// </summary>
     public class SellalorTests : ProcessSettingsRestored
     {
@@ -26,7 +26,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void S1_ConfigurationReachesTheControllerAndItsCertificateFilesLoadThroughTheCertificateManager()
+        public void ConfigurationReachesTheControllerAndItsCertificateFilesLoadThroughTheCertificateManager()
         {
             ConfiguredLogin();
 
@@ -46,7 +46,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void S2_InitSSOTakesItsSessionFromTheContextThenStopsAtTheLicenceCheck()
+        public void InitSSOTakesItsSessionFromTheContextThenStopsAtTheLicenceCheck()
         {
             SAMLLogin login = ConfiguredLogin();
 
@@ -59,7 +59,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void S3_ReceiveSSOValidatesTheResponseAndFindsItsIssuerThenStopsAtTheLicenceCheck()
+        public void ReceiveSSOValidatesTheResponseAndFindsItsIssuerThenStopsAtTheLicenceCheck()
         {
             SAMLLogin login = ConfiguredLogin();
 
@@ -69,7 +69,7 @@ namespace ComponentSpace.SAML2.Tests
         }
 
         [Fact]
-        public void S4_InitSLOReturnsEmptyWithoutAnSSOSessionInTheSessionKeptSinceInitSSO()
+        public void InitSLOReturnsEmptyWithoutAnSSOSessionInTheSessionKeptSinceInitSSO()
         {
             SAMLLogin login = ConfiguredLogin();
             Record.Exception(() => login.InitSSO(TestData.IdentityProvider));

@@ -9,7 +9,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C5: the service provider's SAML authentication handler (AddAuthentication().AddSaml(...) in the host).
+/// The service provider's SAML authentication handler (AddAuthentication().AddSaml(...) in the host).
 /// </summary>
 public class AuthenticationHandlerTests
 {

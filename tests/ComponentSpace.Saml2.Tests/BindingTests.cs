@@ -41,7 +41,7 @@ public class BindingTests
 		return httpContext.Response.Headers.Location!;
 	}
 
-	// C11: HTTP-Redirect deflates, encodes and signs the query string, and the receiver decodes and verifies it.
+	// HTTP-Redirect deflates, encodes and signs the query string, and the receiver decodes and verifies it.
 	[Fact]
 	public async Task HttpRedirectSendsASignedMessageThatTheReceiverVerifies()
 	{
@@ -127,7 +127,7 @@ public class BindingTests
 		Assert.Equal("a b/c", receiveResult.RelayState);
 	}
 
-	// C11: HTTP-POST writes the auto-posting form, and the receiver reads the message from the posted form.
+	// HTTP-POST writes the auto-posting form, and the receiver reads the message from the posted form.
 	[Fact]
 	public async Task HttpPostSendsAFormWhosePostTheReceiverReads()
 	{
@@ -215,7 +215,7 @@ public class BindingTests
 		Assert.Equal("S", Claimants());
 	}
 
-	// C11: HTTP-Artifact sends a type 4 artifact by redirect or by form, and the receiver gets the same artifact back.
+	// HTTP-Artifact sends a type 4 artifact by redirect or by form, and the receiver gets the same artifact back.
 	[Theory]
 	[InlineData(ArtifactEncoding.Url)]
 	[InlineData(ArtifactEncoding.Form)]
@@ -266,7 +266,7 @@ public class BindingTests
 		Assert.Throws<SamlBindingException>(() => new HttpArtifactType4(Convert.ToBase64String(bytes.Take(30).ToArray())));
 	}
 
-	// C11: SOAP carries a request to the partner on 127.0.0.1 and brings its response back.
+	// SOAP carries a request to the partner on 127.0.0.1 and brings its response back.
 	[Fact]
 	public async Task SoapSendsARequestAndReceivesTheResponse()
 	{
@@ -327,7 +327,7 @@ public class BindingTests
 		Assert.False(serviceProvider.GetRequiredService<ISoapBinding>().IsValid());
 	}
 
-	// C11: PAOS: the enhanced client fetches the request from the service provider and posts the response back.
+	// PAOS: the enhanced client fetches the request from the service provider and posts the response back.
 	[Fact]
 	public async Task PaosCarriesTheRequestToTheClientAndTheResponseBack()
 	{
@@ -364,7 +364,7 @@ public class BindingTests
 		Assert.False(serviceProvider.GetRequiredService<IPaosBinding>().IsValid());
 	}
 
-	// C11: URI: the requester sends an assertion ID and the partner answers with the assertion.
+	// URI: the requester sends an assertion ID and the partner answers with the assertion.
 	[Fact]
 	public async Task UriSendsAnIDAndReceivesTheAssertion()
 	{

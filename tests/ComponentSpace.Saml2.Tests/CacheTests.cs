@@ -6,7 +6,7 @@ namespace ComponentSpace.Saml2.Tests;
 
 public class CacheTests
 {
-	// C7: the ID cache reports a replayed ID; the artifact cache hands out each artifact's message once.
+	// The ID cache reports a replayed ID; the artifact cache hands out each artifact's message once.
 	[Fact]
 	public async Task IDCacheDetectsReplayAndArtifactCacheResolvesOnce()
 	{

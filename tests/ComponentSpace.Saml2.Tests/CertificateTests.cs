@@ -154,7 +154,7 @@ internal static class SelfSignedCertificates
 
 public class CertificateTests
 {
-	// C9: the certificate manager loads the configured certificates through the cached loader and the validators.
+	// The certificate manager loads the configured certificates through the cached loader and the validators.
 	[Fact]
 	public async Task CertificateManagerLoadsLocalAndPartnerCertificates()
 	{

@@ -27,7 +27,7 @@ public class ClaimsTests
 
 	private static string? Value(IList<SamlAttribute> attributes, string name) => attributes.SingleOrDefault(a => a.Name == name)?.ToString();
 
-	// C8: the claim factory turns the SAML identity into claims and claims into the SAML identity.
+	// The claim factory turns the SAML identity into claims and claims into the SAML identity.
 	[Fact]
 	public void ClaimFactoryMapsBetweenSamlAttributesAndClaims()
 	{

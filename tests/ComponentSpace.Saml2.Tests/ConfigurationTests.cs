@@ -12,7 +12,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C1: registration and configuration (AddSaml, appsettings JSON, the serializer and deserializer, the resolvers).
+/// Registration and configuration (AddSaml, appsettings JSON, the serializer and deserializer, the resolvers).
 /// </summary>
 public class ConfigurationTests
 {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C3: the identity provider (ISamlIdentityProvider) as the host registers it.
+/// The identity provider (ISamlIdentityProvider) as the host registers it.
 /// </summary>
 public class IdentityProviderTests
 {

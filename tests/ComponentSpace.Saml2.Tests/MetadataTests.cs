@@ -49,7 +49,7 @@ public class MetadataTests
 		return fileName;
 	}
 
-	// C6: loading, importing and exporting metadata run up to the licence check of the entity descriptor.
+	// Loading, importing and exporting metadata run up to the licence check of the entity descriptor.
 	[Fact]
 	public async Task MetadataLoadImportAndExportEndAtTheLicenceCheck()
 	{

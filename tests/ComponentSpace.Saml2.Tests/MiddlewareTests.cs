@@ -8,7 +8,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C4: the identity provider's endpoints of the SAML middleware (AddSamlMiddleware + UseSaml in the host).
+/// The identity provider's endpoints of the SAML middleware (AddSamlMiddleware + UseSaml in the host).
 /// </summary>
 public class MiddlewareTests
 {

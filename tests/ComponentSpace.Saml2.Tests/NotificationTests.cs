@@ -10,7 +10,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C12: notifications to the SAML observers and logging.
+/// Notifications to the SAML observers and logging.
 /// </summary>
 public class NotificationTests
 {

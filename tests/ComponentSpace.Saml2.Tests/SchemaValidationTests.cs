@@ -24,7 +24,7 @@ public class SchemaValidationTests
 		return xmlDocument.DocumentElement!;
 	}
 
-	// C10: the schema validator accepts a valid SAML message and refuses a broken one.
+	// The schema validator accepts a valid SAML message and refuses a broken one.
 	[Fact]
 	public void SchemaValidatorAcceptsAValidMessageAndRefusesABrokenOne()
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace ComponentSpace.Saml2.Tests;
 
 /// <summary>
-/// Job C2: the service provider (ISamlServiceProvider) as the host registers it.
+/// The service provider (ISamlServiceProvider) as the host registers it.
 /// </summary>
 public class ServiceProviderTests
 {

@@ -34,7 +34,7 @@ public class SessionStoreTests
 		return (JoinedServices.ResponseCookies(httpContext), ssoSessionStore.SessionID);
 	}
 
-	// C7: the distributed store (the default) and the cookie store keep the SSO session across requests through the session cookie.
+	// The distributed store (the default) and the cookie store keep the SSO session across requests through the session cookie.
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
@@ -63,7 +63,7 @@ public class SessionStoreTests
 		Assert.Equal("/home", (await ssoSessionStore.LoadAsync<LogoutState>()).RelayState);
 	}
 
-	// C7: the ASP.NET session store keeps the SSO session in the host's session.
+	// The ASP.NET session store keeps the SSO session in the host's session.
 	[Fact]
 	public async Task AspNetSessionStoreKeepsTheSsoSessionInTheSession()
 	{

@@ -30,7 +30,7 @@ public class XmlSecurityTests
 		return xmlDocument.DocumentElement!;
 	}
 
-	// C10: signing and encryption go through the licence check when their services are first built.
+	// Signing and encryption go through the licence check when their services are first built.
 	[Fact]
 	public void XmlSignatureAndEncryptionEndAtTheLicenceCheck()
 	{
