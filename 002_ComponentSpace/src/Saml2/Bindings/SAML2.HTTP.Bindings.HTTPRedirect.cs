@@ -390,19 +390,20 @@ namespace ComponentSpace.SAML2.Bindings
 					using (MemoryStream memoryStream2 = new MemoryStream(messageBytes))
 					{
 						using (DeflateStream deflateStream = new DeflateStream(memoryStream2, CompressionMode.Decompress))
-
-						while (true)
 						{
-							int bytesRead;
-
-							bytesRead = deflateStream.Read(buffer, 0, buffer.Length);
-
-							if (bytesRead == 0)
+							while (true)
 							{
-								break;
-							}
+								int bytesRead;
 
-							memoryStream.Write(buffer, 0, bytesRead);
+								bytesRead = deflateStream.Read(buffer, 0, buffer.Length);
+
+								if (bytesRead == 0)
+								{
+									break;
+								}
+
+								memoryStream.Write(buffer, 0, bytesRead);
+							}
 						}
 						
 						byte []inflatedMessageBytes = memoryStream.ToArray();
