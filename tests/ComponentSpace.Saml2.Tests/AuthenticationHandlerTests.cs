@@ -2,6 +2,8 @@ using System.Net;
 using ComponentSpace.Saml2.Assertions;
 using ComponentSpace.Saml2.Authentication;
 using ComponentSpace.Saml2.Exceptions;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
@@ -117,6 +119,15 @@ public class AuthenticationHandlerTests
 
 		Assert.Equal("/", response.Headers.Location!.OriginalString);
 		Assert.DoesNotContain(serviceProvider.Calls, c => c.Method == "InitiateSlo");
+
+		// An application may sign out without authentication properties.
+		using var scope = host.Services.CreateScope();
+		var httpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+		scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = httpContext;
+
+		await httpContext.SignOutAsync(SamlAuthenticationDefaults.AuthenticationScheme);
+
+		Assert.Equal((int)HttpStatusCode.Redirect, httpContext.Response.StatusCode);
 	}
 
 	[Fact]
