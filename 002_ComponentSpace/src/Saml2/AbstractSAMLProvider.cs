@@ -435,6 +435,33 @@ namespace ComponentSpace.SAML2
 		}
 
 		/// <summary>
+		/// Checks the logout response status.
+		/// </summary>
+		/// <param name="logoutResponse">The logout response.</param>
+		private void CheckLogoutResponseStatus(LogoutResponse logoutResponse)
+		{
+			if (!logoutResponse.IsSuccess())
+			{
+				if (PartnerProviderConfiguration.DisableLogoutResponseStatusCheck)
+				{
+					// Although an error, carry on with the logout process.
+					Diagnostics.Verbose("The logout response status code indicates a failure but logout will continue.");
+				}
+				else
+				{
+					string message = string.Empty;
+
+					if (logoutResponse.Status != null)
+						message = logoutResponse.Status.ToString();
+
+					string exceptionMessage = string.Format("An error logout response status was received. {0}", message);
+
+					throw new SAMLErrorStatusException(exceptionMessage, logoutResponse.Status);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Checks the digest method.
 		/// </summary>
 		/// <param name="digestMethod">The digest method.</param>
@@ -882,25 +909,7 @@ namespace ComponentSpace.SAML2
 			else
 				CheckPendingResponseState(logoutResponse.InResponseTo);
 
-			if (!logoutResponse.IsSuccess())
-			{
-				if (PartnerProviderConfiguration.DisableLogoutResponseStatusCheck)
-				{
-					// Although an error, carry on with the logout process.
-					Diagnostics.Verbose("The logout response status code indicates a failure but logout will continue.");
-				}
-				else
-				{
-					string message = string.Empty;
-
-					if (logoutResponse.Status != null)
-						message = logoutResponse.Status.ToString();
-
-					string exceptionMessage = string.Format("An error logout response status was received. {0}", message);
-
-					throw new SAMLErrorStatusException(exceptionMessage, logoutResponse.Status);
-				}
-			}
+			CheckLogoutResponseStatus(logoutResponse);
 		}
 
 		/// <summary>
@@ -1179,25 +1188,7 @@ namespace ComponentSpace.SAML2
 			else
 				CheckPendingResponseState(logoutResponse.InResponseTo);
 
-			if (!logoutResponse.IsSuccess())
-			{
-				if (PartnerProviderConfiguration.DisableLogoutResponseStatusCheck)
-				{
-					// Although an error, carry on with the logout process.	
-					Diagnostics.Verbose("The logout response status code indicates a failure but logout will continue.");
-				}
-				else
-				{
-					string message = string.Empty;
-
-					if (logoutResponse.Status != null)
-						message = logoutResponse.Status.ToString();
-
-					string exceptionMessage = string.Format("An error logout response status was received. {0}", message);
-
-					throw new SAMLErrorStatusException(exceptionMessage, logoutResponse.Status);
-				}
-			}
+			CheckLogoutResponseStatus(logoutResponse);
 		}
 	}
 }

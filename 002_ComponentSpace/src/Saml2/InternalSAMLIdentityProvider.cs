@@ -464,6 +464,22 @@ namespace ComponentSpace.SAML2
 			Diagnostics.Verbose("The authn request signature verified.");
 		}
 
+		static void AddTrustedIdentityProviders(AuthnRequest authnRequest, SSOOptions ssoOptions)
+		{
+			if (authnRequest.Scoping != null && authnRequest.Scoping.IDPList != null)
+			{
+				foreach (IDPEntry idpEntry in authnRequest.Scoping.IDPList.IDPEntries)
+				{
+					SSOOptions.TrustedIdentityProvider trustedIdentityProvider = new SSOOptions.TrustedIdentityProvider();
+
+					trustedIdentityProvider.ProviderID = idpEntry.ProviderID;
+					trustedIdentityProvider.Name = idpEntry.Name;
+
+					ssoOptions.TrustedIdentityProviders.Add(trustedIdentityProvider);
+				}
+			}
+		}
+
 		void ProcessAuthnRequest(HttpRequestBase httpRequest, XmlElement authnRequestElement, string signatureAlgorithm, string signature, out SSOOptions ssoOptions)
 		{
 			VerifyAuthnRequestSignature(httpRequest, authnRequestElement, signatureAlgorithm, signature);
@@ -508,18 +524,7 @@ namespace ComponentSpace.SAML2
 			}
 
 			// Extract the trusted identity providers from the scoping, if any.
-			if (authnRequest.Scoping != null && authnRequest.Scoping.IDPList != null)
-			{
-				foreach (IDPEntry idpEntry in authnRequest.Scoping.IDPList.IDPEntries)
-				{
-					SSOOptions.TrustedIdentityProvider trustedIdentityProvider = new SSOOptions.TrustedIdentityProvider();
-
-					trustedIdentityProvider.ProviderID = idpEntry.ProviderID;
-					trustedIdentityProvider.Name = idpEntry.Name;
-
-					ssoOptions.TrustedIdentityProviders.Add(trustedIdentityProvider);
-				}
-			}
+			AddTrustedIdentityProviders(authnRequest, ssoOptions);
 
 			// Extract the assertion consumer service index.
 			if (authnRequest.AssertionConsumerServiceIndex >= 0)
@@ -570,18 +575,7 @@ namespace ComponentSpace.SAML2
 			}
 
 			// Extract the trusted identity providers from the scoping, if any.
-			if (authnRequest.Scoping != null && authnRequest.Scoping.IDPList != null)
-			{
-				foreach (IDPEntry idpEntry in authnRequest.Scoping.IDPList.IDPEntries)
-				{
-					SSOOptions.TrustedIdentityProvider trustedIdentityProvider = new SSOOptions.TrustedIdentityProvider();
-
-					trustedIdentityProvider.ProviderID = idpEntry.ProviderID;
-					trustedIdentityProvider.Name = idpEntry.Name;
-
-					ssoOptions.TrustedIdentityProviders.Add(trustedIdentityProvider);
-				}
-			}
+			AddTrustedIdentityProviders(authnRequest, ssoOptions);
 
 			// Extract the assertion consumer service index.
 			if (authnRequest.AssertionConsumerServiceIndex >= 0)
