@@ -75,10 +75,7 @@ namespace ComponentSpace.SAML2.Data
 
             if (disposing)
             {
-                if (timer != null)
-                {
-                    timer.Dispose();
-                }
+                StopDeletingExpired();
             }
 
             disposed = true;
