@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using ComponentSpace.SAML2;
@@ -48,6 +50,15 @@ namespace ComponentSpace.SAML2.Tests
             Assert.Equal("alice@example.com", attribute.Values[0].ToString());
             Assert.Equal("urn:oasis:names:tc:SAML:2.0:status:Responder", parsedStatus.StatusCode.Code);
             Assert.Equal("no such user", parsedStatus.StatusMessage.Message);
+
+            // An error status exception keeps its status through serialization.
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, new SAMLErrorStatusException("refused", parsedStatus));
+                stream.Position = 0;
+                Assert.Equal("no such user", ((SAMLErrorStatusException)formatter.Deserialize(stream)).Status.StatusMessage.Message);
+            }
 
             // A parsed subject confirmation data writes the values set after parsing.
             SubjectConfirmationData confirmationData = new SubjectConfirmationData(new SubjectConfirmationData { Recipient = "https://sp.example.com/old" }.ToXml(xmlDocument));

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using ComponentSpace.SAML2.Protocols;
+using ComponentSpace.SAML2.Utility;
 
 namespace ComponentSpace.SAML2.Exceptions
 {
@@ -44,7 +45,7 @@ namespace ComponentSpace.SAML2.Exceptions
 			{
 				if(entry.Name == typeof(Status).Name)
 				{
-					status = (Status)info.GetValue(typeof(Status).Name, typeof(Status));
+					status = new Status(Xml.LoadDocument(info.GetString(typeof(Status).Name)).DocumentElement);
 				}
 			}
 		}
@@ -70,7 +71,7 @@ namespace ComponentSpace.SAML2.Exceptions
 
 			if(status != null)
 			{
-				info.AddValue(typeof(Status).Name, status.ToXml());
+				info.AddValue(typeof(Status).Name, status.ToXml().OuterXml);
 			}
 		}
 		#endregion
