@@ -182,6 +182,10 @@ namespace ComponentSpace.SAML2.Bindings.Tests
                 CommonDomainCookie read = new CommonDomainCookie(new SAMLHttpRequest(new Uri("https://sp.example.com/discover"), browserCookies));
 
                 Assert.Equal(new[] { "https://idp2.example.com", "https://idp1.example.com" }, read.IdPIdentifiers);
+
+                // A cookie read from a request carries no domain, so it is written back for the current host.
+                read.AddIdPIdentifier("https://idp3.example.com");
+                Assert.Null(read.ToCookie().Domain);
             }
         }
 

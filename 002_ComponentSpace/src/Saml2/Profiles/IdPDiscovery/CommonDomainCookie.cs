@@ -61,8 +61,8 @@ namespace ComponentSpace.SAML2.Profiles.IdPDiscovery
 			if (httpCookie == null)
 				return;
 
-			// The domain is taken from the request cookie as-is and is later prefixed with a dot
-			// by ToCookie.
+			// Request cookies carry no domain, so this stays null unless CommonDomain is set; ToCookie
+			// then writes a cookie for the current host.
 			this.commonDomain = httpCookie.Domain;
 
 			GetIdpIdentifiers(httpCookie.Value);
@@ -160,7 +160,8 @@ namespace ComponentSpace.SAML2.Profiles.IdPDiscovery
 		{
 			HttpCookie httpCookie = new HttpCookie(cookieName, ToString());
 			// The leading dot scopes the cookie to the common domain and its subdomains.
-			httpCookie.Domain = String.Format(".{0}", this.commonDomain);
+			if (!String.IsNullOrEmpty(this.commonDomain))
+				httpCookie.Domain = String.Format(".{0}", this.commonDomain);
 			httpCookie.Path = "/";
 			// Secure limits the cookie to HTTPS requests.
 			httpCookie.Secure = true;
